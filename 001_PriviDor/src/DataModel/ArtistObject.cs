@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using Microsoft.Xna.Framework.Media;
+using PlayToLibrary.Utils;
+using PriviDor.Utils;
+
+namespace PriviDor.DataModel
+{
+    /// <summary>
+    /// An artist node in the media store; song and album lists are read through the shared media
+    /// interface.
+    /// </summary>
+    public class ArtistObject : MediaObject
+    {
+        public List<string> SongIdsList;
+
+        private List<SongObject> _songs;
+        
+        public ArtistObject(uint id, IZmediaInterface zmediaInstace)
+            : base(id, MediaType.ARTIST, zmediaInstace)
+        {
+            this.SongIdsList = new List<string>();
+        }
+
+        /// <summary>
+        /// Hides the base Name so a placeholder GUID is shown as the localized "unknown" text.
+        /// </summary>
+        public string Name { 
+            get
+            {
+                return Utils.GuidGadgets.ConvertArtistNameWhenContainingGUID(base.Name);
+            }
+        }
+
+        /// <summary>
+        /// Cached after the first successful read, but when the artist has no songs null is
+        /// returned and the empty cache stays set, so later reads return the empty list instead of
+        /// null. SongIdsList is filled in step with the cache.
+        /// </summary>
+        public List<SongObject> Songs
+        {
+            get
+            {
+                if (_songs != null)
+                    return _songs;
+
+                _songs = new List<SongObject>();
+                uint[] songsIds = ZMediaInstance.GetItems(this.Type, ID, MediaType.SONG);
+                SongObject songObj;
+                if (songsIds != null && songsIds.Length > 0)
+                {
+                    foreach (uint item in songsIds)
+                    {
+                        songObj = new SongObject(item, ZMediaInstance);
+                        if (songObj != null)
+                        {
+                            _songs.Add(songObj);
+                            this.SongIdsList.Add(songObj.ID.ToString());
+                        }
+                    }
+
+                    return _songs;
+                }
+                return null;
+
+            }
+            
+        }
+
+        /// <summary>
+        /// Not cached; every read queries the store again and builds new album objects. Returns
+        /// null, not an empty list, when there are none.
+        /// </summary>
+        public List<SongAlbumObject> Albums
+        {
+            get
+            {
+                uint[] albumsIds = ZMediaInstance.GetItems(this.Type, ID, MediaType.MUSIC_ALBUM);
+                if (albumsIds != null && albumsIds.Length > 0)
+                {
+                    List<SongAlbumObject> _songAlbumObjectList = new List<SongAlbumObject>();
+                    for (int i = 0; i < albumsIds.Length; i++)
+                    {
+                        _songAlbumObjectList.Add(new SongAlbumObject(albumsIds[i], ZMediaInstance));
+                    }
+                    return _songAlbumObjectList;
+                }
+                return null;
+
+            }
+        }
+
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.Media;
+using PlayToLibrary.Utils;
+
+namespace PriviDor.DataModel
+{
+    public class PictureObject : MediaObject
+    {
+        public override string Name
+        {
+            // Pictures show the file name rather than the stored item name.
+            get { return ZMediaInstance.GetItemFileName(Type, ID); }
+        }
+
+        public uint Width
+        {
+            get { return ZMediaInstance.GetItemDisplayWidth(Type, ID); }
+        }
+
+        public uint Height
+        {
+            get { return ZMediaInstance.GetItemDisplayHeight(Type, ID); }
+        }
+
+        public string Resolution
+        {
+            get 
+            {
+                uint width = this.Width;
+                return width.ToString() + "x" + this.Height.ToString(); 
+            }
+        }
+
+        public DateTime Date
+        {
+            // The stored value is read as a Windows file time, 100-nanosecond ticks since 1601
+            // UTC, and returned in UTC.
+            get
+            {
+                long ticks = ZMediaInstance.GetItemFileTime(Type, ID);
+                DateTime time = DateTime.FromFileTimeUtc(ticks);
+                return time;
+            }
+        }
+
+        /// <summary>
+        /// Fixed values for the picture grid template: no caption, and a tile size of 99.
+        /// </summary>
+        public bool NameVisibility
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public int GridSize
+        {
+            get
+            {
+                return 99;
+            }
+        }
+
+        public PictureObject(uint id, IZmediaInterface zmediaInstace)
+            : base(id, MediaType.PICTURE, zmediaInstace)
+        {
+
+        }
+
+        /// <summary>
+        /// Adds size and path so the receiving device can describe and fetch the picture.
+        /// </summary>
+        public override System.Collections.Generic.IDictionary<string, object> FormItemParameters()
+        {
+            System.Collections.Generic.IDictionary<string, object> result = base.FormItemParameters();
+            result.Add("Height", this.Height);
+            result.Add("Width", this.Width);
+            result.Add("FilePath", this.FilePath);
+            return result;
+        }
+        public string FilePath
+        {
+            get
+            {
+                return ZMediaInstance.GetItemFilePath(Type, ID);
+            }
+        }
+
+
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace PriviDor.Utils
+{
+    /// <summary>
+    /// A list tagged with a key, for grouped list display; the items are copied in at construction.
+    /// </summary>
+    public class KeyedList<TKey, TItem> : List<TItem>
+    {
+        public TKey Key { get; protected set; }
+
+        public KeyedList(TKey key, IEnumerable<TItem> items)
+            : base(items)
+        {
+
+            Key = key;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using PriviDor.DataModel;
+
+namespace PriviDor.ViewModel
+{
+    public class MainPageViewModel : BaseViewModel
+    {
+        private string _imagePath;
+        public MainPageViewModel()
+        {
+        }
+
+        #region Properties
+
+        public string ImagePath
+        {
+            get
+            {
+                return _imagePath;
+            }
+            set
+            {
+                _imagePath = value;
+                NotifyPropertyChanged("ImagePath");
+            }
+        }
+        public bool NoContentAvailable
+        {
+            // True until an image path is set; setting ImagePath raises no change notice for this
+            // property, so bindings do not refresh it.
+            get { return ImagePath == null; }
+        }
+        #endregion
+    }
+}
