@@ -17,7 +17,7 @@ namespace PlayToLibrary.DataModel
         }
         public override void Execute()
         {
-            DMRState dmrState = DMRState.STOPPED;
+            DMRState dmrState = DMRState.Stopped;
             DMRStatus dmrStatus = DMRStatus.OK;
             _hResult = _upnpClient.GetTransportInfo(out dmrState, out dmrStatus);
             // The keys are added only on success, so callers must check the result before reading

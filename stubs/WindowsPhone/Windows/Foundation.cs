@@ -1,0 +1,15 @@
+// Stand-in for WinRT Windows.Foundation (phone platform).
+namespace Windows.Foundation
+{
+    public struct Size
+    {
+        public Size(double width, double height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public double Width { get; set; }
+        public double Height { get; set; }
+    }
+}
