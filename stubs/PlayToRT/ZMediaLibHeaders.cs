@@ -1,0 +1,162 @@
+// Stand-in for the phone media library's metadata reader: picture width and height from the image
+// header (JPEG frame header, PNG IHDR, GIF screen descriptor, BMP info header) and the length and
+// bitrate of a WAV file from its fmt and data chunks.
+using System;
+using System.IO;
+
+namespace PlayToRT
+{
+    internal static class ZMediaLibHeaders
+    {
+        /// <summary>False when the file is not one of the four formats or its header is cut short.</summary>
+        public static bool ReadImageSize(string path, out int width, out int height)
+        {
+            width = 0;
+            height = 0;
+            using (FileStream stream = File.OpenRead(path))
+            {
+                byte[] head = new byte[26];
+                int read = ReadFully(stream, head, head.Length);
+                if (read >= 24 && head[0] == 0x89 && head[1] == 'P' && head[2] == 'N' && head[3] == 'G'
+                    && head[12] == 'I' && head[13] == 'H' && head[14] == 'D' && head[15] == 'R')
+                {
+                    width = BigEndian(head, 16, 4);
+                    height = BigEndian(head, 20, 4);
+                    return true;
+                }
+                if (read >= 10 && head[0] == 'G' && head[1] == 'I' && head[2] == 'F')
+                {
+                    width = LittleEndian(head, 6, 2);
+                    height = LittleEndian(head, 8, 2);
+                    return true;
+                }
+                if (read >= 22 && head[0] == 'B' && head[1] == 'M')
+                {
+                    // A 12-byte core header has 16-bit sizes; the later ones 32-bit, the height
+                    // negative for a top-down bitmap.
+                    bool core = LittleEndian(head, 14, 4) == 12;
+                    if (!core && read < 26)
+                    {
+                        return false;
+                    }
+                    width = core ? LittleEndian(head, 18, 2) : LittleEndian(head, 18, 4);
+                    height = core ? LittleEndian(head, 20, 2) : Math.Abs(LittleEndian(head, 22, 4));
+                    return true;
+                }
+                if (read >= 2 && head[0] == 0xFF && head[1] == 0xD8)
+                {
+                    stream.Position = 2;
+                    return ReadJpegSize(stream, out width, out height);
+                }
+            }
+            return false;
+        }
+
+        /// <summary>Walks the marker segments up to the first frame header (SOF0-SOF15).</summary>
+        static bool ReadJpegSize(Stream stream, out int width, out int height)
+        {
+            width = 0;
+            height = 0;
+            byte[] segment = new byte[5];
+            while (stream.ReadByte() == 0xFF)
+            {
+                int marker = stream.ReadByte();
+                while (marker == 0xFF)
+                {
+                    marker = stream.ReadByte();
+                }
+                if (marker == 0x01 || (marker >= 0xD0 && marker <= 0xD8))
+                {
+                    continue;
+                }
+                if (marker < 0 || marker == 0xD9 || marker == 0xDA || ReadFully(stream, segment, 2) < 2)
+                {
+                    return false;
+                }
+                int length = BigEndian(segment, 0, 2);
+                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                {
+                    if (ReadFully(stream, segment, 5) < 5)
+                    {
+                        return false;
+                    }
+                    height = BigEndian(segment, 1, 2);
+                    width = BigEndian(segment, 3, 2);
+                    return true;
+                }
+                stream.Seek(length - 2, SeekOrigin.Current);
+            }
+            return false;
+        }
+
+        /// <summary>Duration in ms and bitrate in bits/s of a RIFF WAVE file; false for anything else.</summary>
+        public static bool ReadWave(string path, out int duration, out int bitrate)
+        {
+            duration = 0;
+            bitrate = 0;
+            using (FileStream stream = File.OpenRead(path))
+            {
+                byte[] chunk = new byte[16];
+                if (ReadFully(stream, chunk, 12) < 12 || Tag(chunk, 0) != "RIFF" || Tag(chunk, 8) != "WAVE")
+                {
+                    return false;
+                }
+                int byteRate = 0;
+                while (ReadFully(stream, chunk, 8) == 8)
+                {
+                    string id = Tag(chunk, 0);
+                    long size = (uint)LittleEndian(chunk, 4, 4);
+                    long next = stream.Position + size + (size & 1);
+                    if (id == "fmt " && ReadFully(stream, chunk, 16) == 16)
+                    {
+                        byteRate = LittleEndian(chunk, 8, 4);
+                    }
+                    else if (id == "data" && byteRate > 0)
+                    {
+                        duration = (int)(size * 1000 / byteRate);
+                        bitrate = byteRate * 8;
+                        return true;
+                    }
+                    stream.Position = next;
+                }
+            }
+            return false;
+        }
+
+        static int ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int total = 0;
+            int read;
+            while (total < count && (read = stream.Read(buffer, total, count - total)) > 0)
+            {
+                total += read;
+            }
+            return total;
+        }
+
+        static string Tag(byte[] bytes, int offset)
+        {
+            return System.Text.Encoding.ASCII.GetString(bytes, offset, 4);
+        }
+
+        static int BigEndian(byte[] bytes, int offset, int count)
+        {
+            int value = 0;
+            for (int i = 0; i < count; i++)
+            {
+                value = value << 8 | bytes[offset + i];
+            }
+            return value;
+        }
+
+        static int LittleEndian(byte[] bytes, int offset, int count)
+        {
+            int value = 0;
+            for (int i = count - 1; i >= 0; i--)
+            {
+                value = value << 8 | bytes[offset + i];
+            }
+            return value;
+        }
+    }
+}
