@@ -372,10 +372,10 @@ namespace PlayToLibrary
         public void Close()
         {
 
+            Dispose();
             UnRegisterDeviceCallback();
             _upnpClient.Close();
             _svcLoader.Unload();
-            Dispose();
         }
 
         public string[] GetDllVersions()
@@ -530,6 +530,7 @@ namespace PlayToLibrary
                 // Losing Wi-Fi drops every renderer. LastUDN is kept so that DeviceAdded can
                 // reconnect when the network returns.
                 Destroy(true);
+                _dmrList.CollectionChanged += OnDmrChanged;
             }
         }
 
@@ -646,8 +647,8 @@ namespace PlayToLibrary
 
         private void Destroy(bool stop)
         {
-            // Unsubscribing first keeps Clear from raising CollectionChanged. Activate subscribes
-            // again.
+            // Unsubscribing first keeps Clear from raising CollectionChanged. Activate, or the
+            // Wi-Fi loss that called this, subscribes again.
             _dmrList.CollectionChanged -= OnDmrChanged;
             // Every element is cast to DMRmodel, so only DMRmodel instances may be added to the
             // list.

@@ -129,7 +129,7 @@ namespace PlayToLibrary.DataModel
                                 _itemParameters["FilePath"] = scaledFile;
                                 int width1 = 1920;
                                 int height1 = 1080;
-                                success = Metadata.GetJpegDimensions(scaledFile, out height1, out height1);
+                                success = Metadata.GetJpegDimensions(scaledFile, out width1, out height1);
                                 // If the JPEG dimensions cannot be read, the target box size is
                                 // used instead.
                                 _itemParameters["Width"] = success ? (uint)width1 : targetWidth;
