@@ -18,6 +18,7 @@ namespace PlayToLibrary.Tests
             {
                 Assert.Equal(new[] { Phone.Tv, Phone.Box }, phone.Library.DMRList.Select(d => d.DeviceUDN).OrderBy(u => u));
                 phone.Connect(Phone.Tv);
+                Assert.Equal(ConnectionStateType.connecting, phone.Events.First(e => e.Name == "DMRConnection").Data.Data);
                 string picture = phone.Jpeg("small.jpg", 640, 480);
                 var item = Phone.Item("7", MediaType.Picture, FormatCode.PTP_FORMATCODE_IMAGE_EXIF, picture, 640, 480);
 
@@ -40,8 +41,10 @@ namespace PlayToLibrary.Tests
                 phone.Connect(Phone.Tv);
                 string video = phone.Jpeg("clip.mp4", 8, 8);
                 IDMR tv = phone.Library.CurrentDMR;
+                phone.Library.PollingInterval = 1;
                 tv.StartSharingMedia(Phone.Item("9", MediaType.Video, FormatCode.MTP_FORMATCODE_VIDEO_MP4, video));
                 Phone.WaitFor(() => phone.Saw("DMRState", DMRState.Playing));
+                Phone.WaitFor(() => phone.Saw("MediaPositionInSecs") && phone.Saw("SupportedActions", "Pause,Stop,Seek"));
                 UPnpClientRT renderer = Phone.Observe(Phone.Tv);
 
                 Assert.Equal(DMROperationResult.Success, tv.Pause());

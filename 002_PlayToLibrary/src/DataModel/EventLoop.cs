@@ -156,7 +156,7 @@ namespace PlayToLibrary.DataModel
 
                         // With more than five waiting, a command placed early pushes out the last
                         // one; an appended command is simply refused and false is returned.
-                        if (ActionQueue.Count > _maxEventLoopSize)
+                        if (ActionQueue.Count + (insertedBeforeLast ? 0 : 1) > _maxEventLoopSize)
                         {
                             var message = "!!!too many commands inside queue, skip command=";
                             if (insertedBeforeLast)
