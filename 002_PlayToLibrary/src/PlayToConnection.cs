@@ -555,9 +555,9 @@ namespace PlayToLibrary
             var eventData = dmrEvent as DMREvent;
             if (ConnectionEventHandler != null && eventData != null)
             {
-                // A lost connection removes the current renderer, which is assumed to be at index
-                // 0. This event is not forwarded to listeners.
-                if (args.PropertyName == "DMRConnectionLost" && _dmrList.Count != 0)
+                // A lost connection removes the current renderer at index 0, unless discovery has
+                // already removed it. This event is not forwarded to listeners.
+                if (args.PropertyName == "DMRConnectionLost" && _dmrList.Count != 0 && eventData.DeviceUdn == _dmrList[0].DeviceUDN)
                 {
                     DMRmodel dmr = null;
                     lock (_lock)
