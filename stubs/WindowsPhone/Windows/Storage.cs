@@ -62,7 +62,7 @@ namespace Windows.Storage
 
         public async Task<StorageFile> CreateFileAsync(string name, CreationCollisionOption option)
         {
-            string path = System.IO.Path.Combine(Path, name);
+            string path = global::System.IO.Path.Combine(Path, name);
             if (File.Exists(path) && option == CreationCollisionOption.FailIfExists)
             {
                 throw new IOException(path + " exists");
