@@ -26,7 +26,7 @@ namespace PriviDor.DataModel
         /// <summary>
         /// Hides the base Name so a placeholder GUID is shown as the localized "unknown" text.
         /// </summary>
-        public string Name { 
+        public override string Name { 
             get
             {
                 return Utils.GuidGadgets.ConvertArtistNameWhenContainingGUID(base.Name);

@@ -208,8 +208,8 @@ namespace PriviDor.DataModel
 
         public bool Container
         {
-            // Only albums and genres count as containers that hold other items.
-            get { return _type == MediaType.Album || _type == MediaType.Genre; }
+            // Only picture albums and genres count as containers that hold other items.
+            get { return _type == MediaType.PictureAlbum || _type == MediaType.Genre; }
         }
     }
 }

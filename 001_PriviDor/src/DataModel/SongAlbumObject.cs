@@ -20,7 +20,7 @@ namespace PriviDor.DataModel
         /// <summary>
         /// Replaces a placeholder GUID album name with the localized "unknown" text.
         /// </summary>
-        public string Name
+        public override string Name
         {
             get
             {

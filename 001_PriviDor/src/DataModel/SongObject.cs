@@ -29,7 +29,7 @@ namespace PriviDor.DataModel
             set { _albumObject = value; }
         }
 
-        public String Name
+        public override String Name
         {
             get
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PriviDor.Utils
 {
@@ -14,6 +15,12 @@ namespace PriviDor.Utils
         {
 
             Key = key;
+        }
+
+        public KeyedList(IGrouping<TKey, TItem> grouping)
+            : base(grouping)
+        {
+            Key = grouping.Key;
         }
     }
 }

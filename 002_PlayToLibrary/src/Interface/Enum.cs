@@ -8,7 +8,10 @@ namespace PlayToLibrary.Interface
         /// so a check for connected alone excludes them.
         /// </summary>
         disconnected,
+        notConnected = disconnected,
+        None = disconnected,
         connected,
+        Requested = connected,
         connecting,
         disconnecting,
     };

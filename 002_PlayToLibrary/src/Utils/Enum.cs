@@ -8,8 +8,10 @@ namespace PlayToLibrary.Utils
         /// while another was running apart from one that failed.
         /// </summary>
         Success,
+        success = Success,
         Fail,
-        Busy
+        Busy,
+        serviceCrashed = Busy
     };
 
     // This enum is used to indicate background play state
@@ -19,7 +21,12 @@ namespace PlayToLibrary.Utils
         /// Records how the app left the foreground, so background playback can be handled per case.
         /// </summary>
         None,
+        Monitor = None,
         Tombstone,
-        Dormant
+        Relaunch = Tombstone,
+        Off = Tombstone,
+        Dormant,
+        Resume = Dormant,
+        On = Dormant
     }
 }

@@ -6,8 +6,12 @@ namespace PlayToLibrary.Utils
     public enum PlayMode
     {
         None,
+        remote = None,
         AutoAdvance,
+        single = AutoAdvance,
         AdvanceOnTimeout,
+        slideshow = AdvanceOnTimeout,
+        SlideShow = AdvanceOnTimeout,
         WasSlideShow,
         WasPlayingAV
     }

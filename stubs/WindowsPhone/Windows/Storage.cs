@@ -42,9 +42,25 @@ namespace Windows.Storage
         }
     }
 
+    /// <summary>The app's data folders; the local folder is PHONE_LOCAL.</summary>
+    public sealed class ApplicationData
+    {
+        static readonly ApplicationData _current = new ApplicationData();
+
+        public static ApplicationData Current
+        {
+            get { return _current; }
+        }
+
+        public StorageFolder LocalFolder
+        {
+            get { return new StorageFolder(System.IO.IsolatedStorage.IsolatedStorageFile.LocalFolder); }
+        }
+    }
+
     public sealed class StorageFolder
     {
-        StorageFolder(string path)
+        internal StorageFolder(string path)
         {
             Path = path;
         }

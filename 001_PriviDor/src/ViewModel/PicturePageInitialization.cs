@@ -1,0 +1,12 @@
+namespace PriviDor.ViewModel
+{
+    /// <summary>
+    /// Which of the picture hub's lists is loaded first.
+    /// </summary>
+    public enum PicturePageInitialization
+    {
+        AlbumsFirst,
+        DateRangeFirst,
+        FavoritesFirst
+    }
+}
