@@ -54,7 +54,7 @@ namespace Windows.Storage
 
         public StorageFolder LocalFolder
         {
-            get { return new StorageFolder(System.IO.IsolatedStorage.IsolatedStorageFile.LocalFolder); }
+            get { return new StorageFolder(global::System.IO.IsolatedStorage.IsolatedStorageFile.LocalFolder); }
         }
     }
 
