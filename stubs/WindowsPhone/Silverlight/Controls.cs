@@ -579,10 +579,19 @@ namespace System.Windows.Controls
 
     public class Slider : RangeBase
     {
+        public Slider()
+        {
+            SetCurrentValue(MaximumProperty, 10.0);
+        }
     }
 
     public class ProgressBar : RangeBase
     {
+        public ProgressBar()
+        {
+            SetCurrentValue(MaximumProperty, 100.0);
+        }
+
         public static readonly DependencyProperty IsIndeterminateProperty =
             DependencyProperty.Register("IsIndeterminate", typeof(bool), typeof(ProgressBar), new PropertyMetadata(false));
 
@@ -1069,7 +1078,7 @@ namespace System.Windows.Controls.Primitives
             set { SetValue(MaximumProperty, value); }
         }
 
-        /// <summary>Kept between Minimum and Maximum.</summary>
+        /// <summary>Kept between Minimum and Maximum; a value outside is taken up to the bound.</summary>
         public double Value
         {
             get { return (double)GetValue(ValueProperty); }
@@ -1078,16 +1087,25 @@ namespace System.Windows.Controls.Primitives
 
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
 
+        double _requested;
+        bool _coercing;
+
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
             if (e.Property == ValueProperty)
             {
                 double value = (double)e.NewValue;
+                if (!_coercing)
+                {
+                    _requested = value;
+                }
                 double clamped = Math.Max(Minimum, Math.Min(Maximum, value));
                 if (clamped != value)
                 {
+                    _coercing = true;
                     SetCurrentValue(ValueProperty, clamped);
+                    _coercing = false;
                     return;
                 }
                 if (ValueChanged != null)
@@ -1095,9 +1113,16 @@ namespace System.Windows.Controls.Primitives
                     ValueChanged(this, new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, value) { OriginalSource = this });
                 }
             }
-            else if ((e.Property == MinimumProperty || e.Property == MaximumProperty) && (Value < Minimum || Value > Maximum))
+            else if (e.Property == MinimumProperty || e.Property == MaximumProperty)
             {
-                SetCurrentValue(ValueProperty, Math.Max(Minimum, Math.Min(Maximum, Value)));
+                // The value asked for is taken again as far as the new range allows.
+                double clamped = Math.Max(Minimum, Math.Min(Maximum, _requested));
+                if (clamped != Value)
+                {
+                    _coercing = true;
+                    SetCurrentValue(ValueProperty, clamped);
+                    _coercing = false;
+                }
             }
         }
     }
@@ -1145,11 +1170,22 @@ namespace System.Windows.Controls.Primitives
             }
             if (e.Property == SelectedItemProperty)
             {
-                if (!AcceptsItem(e.NewValue))
+                bool accepted = false;
+                try
                 {
-                    _syncing = true;
-                    SetCurrentValue(SelectedItemProperty, e.OldValue);
-                    _syncing = false;
+                    accepted = AcceptsItem(e.NewValue);
+                }
+                finally
+                {
+                    if (!accepted)
+                    {
+                        _syncing = true;
+                        SetCurrentValue(SelectedItemProperty, e.OldValue);
+                        _syncing = false;
+                    }
+                }
+                if (!accepted)
+                {
                     return;
                 }
                 _syncing = true;

@@ -144,6 +144,25 @@ namespace System.Windows.Threading
                 {
                     _running = false;
                     _uiThread = null;
+                    // Callers waiting in Invoke are released; other queued work stays queued.
+                    var kept = new Queue<DispatcherOperation>();
+                    foreach (DispatcherOperation waiting in _queue)
+                    {
+                        if (waiting.Done != null)
+                        {
+                            waiting.Error = ExceptionDispatchInfo.Capture(new InvalidOperationException("The UI loop has stopped."));
+                            waiting.Done.Set();
+                        }
+                        else
+                        {
+                            kept.Enqueue(waiting);
+                        }
+                    }
+                    _queue.Clear();
+                    foreach (DispatcherOperation op in kept)
+                    {
+                        _queue.Enqueue(op);
+                    }
                 }
             }
         }
@@ -221,17 +240,22 @@ namespace System.Windows.Threading
 
         /// <summary>
         /// Host, from a thread other than the UI thread: waits until the UI thread has run all
-        /// queued work, including work that this work queued.
+        /// queued work, including work that this work queued. Where no loop runs, it runs the
+        /// queue itself (ProcessPending).
         /// </summary>
         public void WaitForIdle()
         {
-            if (CheckAccess())
+            while (true)
             {
-                ProcessPending();
-                return;
-            }
-            while (Invoke(() => PendingCount) > 0)
-            {
+                if (CheckAccess())
+                {
+                    ProcessPending();
+                    return;
+                }
+                if (Invoke(() => PendingCount) == 0)
+                {
+                    return;
+                }
             }
         }
 

@@ -1,11 +1,9 @@
 // Stand-in for Silverlight's small System.Windows types (phone platform): enums, layout structs,
-// routed event arguments, MessageBox, visual states, and HttpUtility (System.Net.HttpUtility on
-// the phone, placed here because its callers import System.Windows and not System.Net).
+// routed event arguments, MessageBox, visual states.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net;
 
 namespace System.Windows
 {
@@ -297,20 +295,6 @@ namespace System.Windows
                 }
             }
             return false;
-        }
-    }
-
-    /// <summary>URL encoding as the phone's System.Net.HttpUtility does it.</summary>
-    public static class HttpUtility
-    {
-        public static string UrlEncode(string url)
-        {
-            return WebUtility.UrlEncode(url);
-        }
-
-        public static string UrlDecode(string url)
-        {
-            return WebUtility.UrlDecode(url);
         }
     }
 }

@@ -383,7 +383,12 @@ namespace System.Windows
             }
             foreach (FrameworkElement child in LogicalChildren.OfType<FrameworkElement>().ToList())
             {
-                if (!child.HasLocalValue(DataContextProperty))
+                BindingExpression bound = child.GetBinding(DataContextProperty);
+                if (bound != null)
+                {
+                    bound.Refresh();
+                }
+                else if (!child.HasLocalValue(DataContextProperty))
                 {
                     child.OnInheritedValueChanged();
                 }
