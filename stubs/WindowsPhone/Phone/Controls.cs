@@ -53,11 +53,6 @@ namespace Microsoft.Phone.Controls
         /// <summary>The URI of the page shown (as navigated to, before mapping).</summary>
         public Uri CurrentSource { get; private set; }
 
-        public Uri Source
-        {
-            get { return CurrentSource; }
-        }
-
         public bool CanGoBack
         {
             get { return _backStack.Count > 0; }
@@ -280,14 +275,14 @@ namespace Microsoft.Phone.Controls
         }
 
         /// <summary>
-        /// Host, after a relaunch from tombstoning: the back stack (oldest first) is restored as
-        /// URIs, and the page that was shown is navigated to (queued) in Back mode; earlier pages
-        /// are created again when the user goes back to them.
+        /// Host, after a relaunch from tombstoning: the back stack (most recent first, as
+        /// BackStack lists it) is restored as URIs, and the page that was shown is navigated to
+        /// (queued) in Back mode; earlier pages are created again when the user goes back to them.
         /// </summary>
         public void RestoreJournal(IEnumerable<Uri> backStack, Uri current)
         {
             _backStack.Clear();
-            foreach (Uri uri in backStack)
+            foreach (Uri uri in backStack.Reverse())
             {
                 _backStack.Add(new JournalEntry(uri, null));
             }
@@ -309,15 +304,8 @@ namespace Microsoft.Phone.Controls
 
     public class PhoneApplicationPage : Page
     {
-        public PhoneApplicationPage()
-        {
-            State = new Dictionary<string, object>();
-        }
-
         /// <summary>The page's app bar (host: read it to show the buttons and menu).</summary>
         public IApplicationBar ApplicationBar { get; set; }
-
-        public IDictionary<string, object> State { get; private set; }
 
         protected virtual void OnBackKeyPress(CancelEventArgs e)
         {
@@ -347,9 +335,6 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty ItemTemplateProperty =
             DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(LongListSelector), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty GroupHeaderTemplateProperty =
-            DependencyProperty.Register("GroupHeaderTemplate", typeof(DataTemplate), typeof(LongListSelector), new PropertyMetadata(null));
-
         public IList ItemsSource
         {
             get { return (IList)GetValue(ItemsSourceProperty); }
@@ -372,12 +357,6 @@ namespace Microsoft.Phone.Controls
         {
             get { return (DataTemplate)GetValue(ItemTemplateProperty); }
             set { SetValue(ItemTemplateProperty, value); }
-        }
-
-        public DataTemplate GroupHeaderTemplate
-        {
-            get { return (DataTemplate)GetValue(GroupHeaderTemplateProperty); }
-            set { SetValue(GroupHeaderTemplateProperty, value); }
         }
 
         public event SelectionChangedEventHandler SelectionChanged;

@@ -49,7 +49,6 @@ namespace Microsoft.Phone.Shell
         public PhoneApplicationService()
         {
             Current = this;
-            State = new Dictionary<string, object>();
         }
 
         public static PhoneApplicationService Current { get; private set; }
@@ -57,9 +56,6 @@ namespace Microsoft.Phone.Shell
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
 
         public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
-
-        /// <summary>Transient state kept while the app is deactivated.</summary>
-        public IDictionary<string, object> State { get; private set; }
 
         public event EventHandler<LaunchingEventArgs> Launching;
 

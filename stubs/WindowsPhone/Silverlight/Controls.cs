@@ -22,19 +22,10 @@ namespace System.Windows.Controls
         Visible
     }
 
-    public enum Orientation
-    {
-        Vertical,
-        Horizontal
-    }
-
     public class Control : FrameworkElement
     {
         public static readonly DependencyProperty ForegroundProperty =
             DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty BackgroundProperty =
-            DependencyProperty.Register("Background", typeof(Brush), typeof(Control), new PropertyMetadata(null));
 
         public static readonly DependencyProperty IsEnabledProperty =
             DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
@@ -43,12 +34,6 @@ namespace System.Windows.Controls
         {
             get { return (Brush)GetValue(ForegroundProperty); }
             set { SetValue(ForegroundProperty, value); }
-        }
-
-        public Brush Background
-        {
-            get { return (Brush)GetValue(BackgroundProperty); }
-            set { SetValue(BackgroundProperty, value); }
         }
 
         public bool IsEnabled
@@ -64,19 +49,10 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty ContentTemplateProperty =
-            DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl), new PropertyMetadata(null));
-
         public object Content
         {
             get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
-        }
-
-        public DataTemplate ContentTemplate
-        {
-            get { return (DataTemplate)GetValue(ContentTemplateProperty); }
-            set { SetValue(ContentTemplateProperty, value); }
         }
 
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
@@ -427,19 +403,9 @@ namespace System.Windows.Controls
             element.SetValue(RowProperty, value);
         }
 
-        public static int GetRow(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowProperty);
-        }
-
         public static void SetColumn(FrameworkElement element, int value)
         {
             element.SetValue(ColumnProperty, value);
-        }
-
-        public static int GetColumn(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnProperty);
         }
 
         public static void SetRowSpan(FrameworkElement element, int value)
@@ -467,19 +433,10 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ChildProperty =
             DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty BackgroundProperty =
-            DependencyProperty.Register("Background", typeof(Brush), typeof(Border), new PropertyMetadata(null));
-
         public UIElement Child
         {
             get { return (UIElement)GetValue(ChildProperty); }
             set { SetValue(ChildProperty, value); }
-        }
-
-        public Brush Background
-        {
-            get { return (Brush)GetValue(BackgroundProperty); }
-            set { SetValue(BackgroundProperty, value); }
         }
 
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
@@ -524,12 +481,6 @@ namespace System.Windows.Controls
         }
     }
 
-    public class TextChangedEventArgs : RoutedEventArgs
-    {
-    }
-
-    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
-
     public class TextBox : Control
     {
         public static readonly DependencyProperty TextProperty =
@@ -539,17 +490,6 @@ namespace System.Windows.Controls
         {
             get { return (string)GetValue(TextProperty); }
             set { SetValue(TextProperty, value ?? ""); }
-        }
-
-        public event TextChangedEventHandler TextChanged;
-
-        internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
-        {
-            base.OnPropertyChanged(e);
-            if (e.Property == TextProperty && TextChanged != null)
-            {
-                TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
-            }
         }
     }
 
@@ -838,9 +778,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ItemTemplateProperty =
             DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty DisplayMemberPathProperty =
-            DependencyProperty.Register("DisplayMemberPath", typeof(string), typeof(ItemsControl), new PropertyMetadata(""));
-
         INotifyCollectionChanged _observed;
 
         public ItemsControl()
@@ -860,12 +797,6 @@ namespace System.Windows.Controls
         {
             get { return (DataTemplate)GetValue(ItemTemplateProperty); }
             set { SetValue(ItemTemplateProperty, value); }
-        }
-
-        public string DisplayMemberPath
-        {
-            get { return (string)GetValue(DisplayMemberPathProperty); }
-            set { SetValue(DisplayMemberPathProperty, value); }
         }
 
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
@@ -936,19 +867,10 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty VerticalScrollBarVisibilityProperty =
             DependencyProperty.Register("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
 
-        public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty =
-            DependencyProperty.Register("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Disabled));
-
         public ScrollBarVisibility VerticalScrollBarVisibility
         {
             get { return (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); }
             set { SetValue(VerticalScrollBarVisibilityProperty, value); }
-        }
-
-        public ScrollBarVisibility HorizontalScrollBarVisibility
-        {
-            get { return (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); }
-            set { SetValue(HorizontalScrollBarVisibilityProperty, value); }
         }
 
         public double ViewportHeight
@@ -956,7 +878,7 @@ namespace System.Windows.Controls
             get { return ActualHeight; }
         }
 
-        public double ExtentHeight
+        double ExtentHeight
         {
             get
             {
@@ -965,7 +887,7 @@ namespace System.Windows.Controls
             }
         }
 
-        public double ScrollableHeight
+        double ScrollableHeight
         {
             get { return Math.Max(0, ExtentHeight - ViewportHeight); }
         }
@@ -1273,10 +1195,6 @@ namespace System.Windows.Controls.Primitives
             set { SetValue(IsOpenProperty, value); }
         }
 
-        public event EventHandler Opened;
-
-        public event EventHandler Closed;
-
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
@@ -1296,10 +1214,6 @@ namespace System.Windows.Controls.Primitives
                     {
                         RaiseLoadedTree();
                     }
-                    if (Opened != null)
-                    {
-                        Opened(this, EventArgs.Empty);
-                    }
                 }
                 else
                 {
@@ -1310,10 +1224,6 @@ namespace System.Windows.Controls.Primitives
                     if (Parent == null)
                     {
                         RaiseUnloadedTree();
-                    }
-                    if (Closed != null)
-                    {
-                        Closed(this, EventArgs.Empty);
                     }
                 }
             }

@@ -77,11 +77,6 @@ namespace System.Windows.Data
         internal DependencyProperty TargetProperty { get; private set; }
         internal PropertyInfo TargetClrProperty { get; private set; }
 
-        public object DataItem
-        {
-            get { return SourceObject(); }
-        }
-
         Type TargetType
         {
             get { return TargetProperty != null ? TargetProperty.PropertyType : TargetClrProperty.PropertyType; }
@@ -336,13 +331,8 @@ namespace System.Windows.Data
         }
     }
 
-    public static class BindingOperations
+    internal static class BindingOperations
     {
-        public static BindingExpression SetBinding(DependencyObject target, DependencyProperty dp, Binding binding)
-        {
-            return SetBinding(target, dp, binding, null);
-        }
-
         internal static BindingExpression SetBinding(DependencyObject target, DependencyProperty dp, Binding binding, FrameworkElement mentor)
         {
             var expression = new BindingExpression(binding, target, dp, null, mentor);

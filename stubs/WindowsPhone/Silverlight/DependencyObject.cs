@@ -177,12 +177,6 @@ namespace System.Windows
             return dp.DefaultValue;
         }
 
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            object value;
-            return _values.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
-        }
-
         internal bool HasLocalValue(DependencyProperty dp)
         {
             return _values.ContainsKey(dp);

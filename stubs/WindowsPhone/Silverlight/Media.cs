@@ -134,12 +134,6 @@ namespace System.Windows.Media
             return element.LogicalChildren.ElementAtOrDefault(childIndex);
         }
 
-        public static DependencyObject GetParent(DependencyObject reference)
-        {
-            FrameworkElement element = reference as FrameworkElement;
-            return element == null ? null : element.Parent;
-        }
-
         /// <summary>Host: the popups that are open now, in the order they opened.</summary>
         public static IEnumerable<Popup> GetOpenPopups()
         {
@@ -161,9 +155,6 @@ namespace System.Windows.Media.Imaging
 {
     public abstract class BitmapSource : ImageSource
     {
-        public int PixelWidth { get; protected set; }
-        public int PixelHeight { get; protected set; }
-
         public void SetSource(Stream streamSource)
         {
             var copy = new MemoryStream();
@@ -306,9 +297,6 @@ namespace System.Windows.Media.Animation
         /// <summary>The element whose name scope resolves TargetName (set by the XAML loader).</summary>
         internal FrameworkElement NameContext { get; set; }
 
-        /// <summary>Host: true after Begin until Stop.</summary>
-        public bool IsRunning { get; private set; }
-
         public static void SetTarget(Timeline timeline, DependencyObject target)
         {
             timeline.SetValue(TargetProperty, target);
@@ -326,7 +314,6 @@ namespace System.Windows.Media.Animation
 
         public void Begin()
         {
-            IsRunning = true;
             foreach (Timeline child in Children.ToList())
             {
                 DependencyObject target = (DependencyObject)child.GetValue(TargetProperty) ?? (DependencyObject)GetValue(TargetProperty);
@@ -341,27 +328,17 @@ namespace System.Windows.Media.Animation
             RaiseCompleted();
         }
 
+        /// <summary>Nothing runs after Begin, so there is nothing to stop.</summary>
         public void Stop()
         {
-            IsRunning = false;
         }
     }
 }
 
 namespace System.Windows.Shapes
 {
-    using System.Windows.Media;
-
     public abstract class Shape : FrameworkElement
     {
-        public static readonly DependencyProperty FillProperty =
-            DependencyProperty.Register("Fill", typeof(Brush), typeof(Shape), new PropertyMetadata(null));
-
-        public Brush Fill
-        {
-            get { return (Brush)GetValue(FillProperty); }
-            set { SetValue(FillProperty, value); }
-        }
     }
 
     public sealed class Rectangle : Shape

@@ -18,11 +18,6 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri)
-            : this(content, uri, NavigationMode.New, true)
-        {
-        }
-
         internal NavigationEventArgs(object content, Uri uri, NavigationMode mode, bool isNavigationInitiator)
         {
             Content = content;
@@ -142,21 +137,6 @@ namespace System.Windows.Navigation
         public void GoBack()
         {
             _frame.GoBack();
-        }
-
-        public IEnumerable<JournalEntry> BackStack
-        {
-            get { return _frame.BackStack; }
-        }
-
-        public JournalEntry RemoveBackEntry()
-        {
-            return _frame.RemoveBackEntry();
-        }
-
-        public Uri CurrentSource
-        {
-            get { return _frame.CurrentSource; }
         }
     }
 }

@@ -27,14 +27,6 @@ namespace System.Windows
         Stretch
     }
 
-    public enum HorizontalAlignment
-    {
-        Left,
-        Center,
-        Right,
-        Stretch
-    }
-
     public enum GridUnitType
     {
         Auto,
@@ -104,16 +96,6 @@ namespace System.Windows
         public static Duration Automatic
         {
             get { return new Duration(); }
-        }
-
-        public bool HasTimeSpan
-        {
-            get { return _timeSpan.HasValue; }
-        }
-
-        public TimeSpan TimeSpan
-        {
-            get { return _timeSpan.GetValueOrDefault(); }
         }
     }
 
@@ -222,46 +204,14 @@ namespace System.Windows
 
     public sealed class VisualStateChangedEventArgs : EventArgs
     {
-        internal VisualStateChangedEventArgs(VisualState oldState, VisualState newState)
-        {
-            OldState = oldState;
-            NewState = newState;
-        }
-
-        public VisualState OldState { get; private set; }
-        public VisualState NewState { get; private set; }
+        public VisualState NewState { get; internal set; }
     }
 
     public sealed class VisualStateGroup : DependencyObject
     {
-        public VisualStateGroup()
-        {
-            States = new List<VisualState>();
-        }
-
         public string Name { get; set; }
 
-        public IList States { get; private set; }
-
         public event EventHandler<VisualStateChangedEventArgs> CurrentStateChanging;
-
-        public event EventHandler<VisualStateChangedEventArgs> CurrentStateChanged;
-
-        public VisualState CurrentState { get; private set; }
-
-        internal void GoTo(VisualState state)
-        {
-            var e = new VisualStateChangedEventArgs(CurrentState, state);
-            if (CurrentStateChanging != null)
-            {
-                CurrentStateChanging(this, e);
-            }
-            CurrentState = state;
-            if (CurrentStateChanged != null)
-            {
-                CurrentStateChanged(this, e);
-            }
-        }
     }
 
     /// <summary>No templates are drawn, so an element has only the groups set on it.</summary>
@@ -279,22 +229,6 @@ namespace System.Windows
                 obj.SetValue(VisualStateGroupsProperty, groups);
             }
             return groups;
-        }
-
-        public static bool GoToState(FrameworkElement control, string stateName, bool useTransitions)
-        {
-            foreach (VisualStateGroup group in GetVisualStateGroups(control))
-            {
-                foreach (VisualState state in group.States)
-                {
-                    if (state.Name == stateName)
-                    {
-                        group.GoTo(state);
-                        return true;
-                    }
-                }
-            }
-            return false;
         }
     }
 }

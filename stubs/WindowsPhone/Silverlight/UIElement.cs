@@ -130,14 +130,8 @@ namespace System.Windows
         public static readonly DependencyProperty VerticalAlignmentProperty =
             DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
 
-        public static readonly DependencyProperty HorizontalAlignmentProperty =
-            DependencyProperty.Register("HorizontalAlignment", typeof(HorizontalAlignment), typeof(FrameworkElement), new PropertyMetadata(HorizontalAlignment.Stretch));
-
         public static readonly DependencyProperty FlowDirectionProperty =
             DependencyProperty.Register("FlowDirection", typeof(FlowDirection), typeof(FrameworkElement), new PropertyMetadata(FlowDirection.LeftToRight));
-
-        public static readonly DependencyProperty TagProperty =
-            DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), new PropertyMetadata(null));
 
         public static readonly DependencyProperty LanguageProperty =
             DependencyProperty.Register("Language", typeof(XmlLanguage), typeof(FrameworkElement), new PropertyMetadata(null));
@@ -193,22 +187,10 @@ namespace System.Windows
             set { SetValue(VerticalAlignmentProperty, value); }
         }
 
-        public HorizontalAlignment HorizontalAlignment
-        {
-            get { return (HorizontalAlignment)GetValue(HorizontalAlignmentProperty); }
-            set { SetValue(HorizontalAlignmentProperty, value); }
-        }
-
         public FlowDirection FlowDirection
         {
             get { return (FlowDirection)GetValue(FlowDirectionProperty); }
             set { SetValue(FlowDirectionProperty, value); }
-        }
-
-        public object Tag
-        {
-            get { return GetValue(TagProperty); }
-            set { SetValue(TagProperty, value); }
         }
 
         public XmlLanguage Language
@@ -407,12 +389,7 @@ namespace System.Windows
 
         public BindingExpression SetBinding(DependencyProperty dp, Binding binding)
         {
-            return BindingOperations.SetBinding(this, dp, binding);
-        }
-
-        public BindingExpression GetBindingExpression(DependencyProperty dp)
-        {
-            return GetBinding(dp);
+            return BindingOperations.SetBinding(this, dp, binding, null);
         }
 
         /// <summary>Finds a named element in the XAML name scope this element belongs to.</summary>

@@ -2,7 +2,6 @@
 // only its pictures, which are the image files under PHONE_MEDIA/Pictures (sub-folders included,
 // names starting with "." hidden, sorted by path); none while PHONE_MEDIA is unset.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -36,7 +35,7 @@ namespace Microsoft.Xna.Framework.Media
         }
     }
 
-    public sealed class PictureCollection : IEnumerable<Picture>
+    public sealed class PictureCollection
     {
         readonly IList<Picture> _pictures;
 
@@ -54,16 +53,6 @@ namespace Microsoft.Xna.Framework.Media
         {
             get { return _pictures[index]; }
         }
-
-        public IEnumerator<Picture> GetEnumerator()
-        {
-            return _pictures.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return _pictures.GetEnumerator();
-        }
     }
 
     public sealed class Picture
@@ -73,11 +62,6 @@ namespace Microsoft.Xna.Framework.Media
         internal Picture(string path)
         {
             _path = path;
-        }
-
-        public string Name
-        {
-            get { return Path.GetFileNameWithoutExtension(_path); }
         }
 
         /// <summary>The thumbnail is the picture file itself.</summary>
