@@ -259,9 +259,11 @@ namespace PriviDor.DataModel
             {
                 _connecInterface.ConnectionEventHandler -= new ConnectionHandler(_connecInterface_ConnectionEventHandler);
             }
-            // Removing a handler that was never added does nothing, so this runs without the
-            // OneDrive check.
-            App.Skydrive.DownloadDone -= Skydrive_DownloadDone;
+            // App.Skydrive exists only when OneDrive was on at start.
+            if (App.Skydrive != null)
+            {
+                App.Skydrive.DownloadDone -= Skydrive_DownloadDone;
+            }
         }
 
         private void SetSlideShow()
@@ -722,7 +724,7 @@ namespace PriviDor.DataModel
             set
             {
                 _currentPlayState = value;
-                NotifyPropertyChanged("Playing");
+                NotifyPropertyChanged("IsPlaying");
                 NotifyPropertyChanged("Paused");
             }
         }
@@ -1150,7 +1152,7 @@ namespace PriviDor.DataModel
                         break;
                     case "DMRState":
                         // The progress indicator stays on while a cloud download is pending.
-                        if (!App.Skydrive.IsDownLoadPending)
+                        if (App.Skydrive == null || !App.Skydrive.IsDownLoadPending)
                         {
                             IsProgressing = false;
                         }
