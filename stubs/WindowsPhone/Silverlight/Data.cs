@@ -164,7 +164,7 @@ namespace System.Windows.Data
                 object owner = value;
                 if (name.Length > 0)
                 {
-                    PropertyInfo property = owner.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+                    PropertyInfo property = owner.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
                     if (property == null)
                     {
                         return false;
