@@ -62,6 +62,9 @@ namespace PriviDor.Tests
                 Assert.Equal(17, App.PlayToConnect.PollingInterval);
                 Assert.Contains("pollingInterval=17", File.ReadAllLines(Path.Combine(_phone.Local, "Settings.txt")));
                 Assert.Equal(17, new PlayToConnection(_phone.Local).PollingInterval);
+                // OneDrive was off at start: there is no one to sign out, and nothing fails.
+                Assert.Null(App.Skydrive);
+                Assert.True(PhoneApp.Ui.Invoke(() => Find<Button>("Logout").PerformTap()));
             }
             finally
             {

@@ -131,11 +131,15 @@ namespace PriviDor.ViewModel
         }
 
         /// <summary>
-        /// Signs out through the cloud instance taken when this view model was created.
+        /// Signs out through the cloud instance taken when this view model was created. There is
+        /// none when OneDrive was off at start, and then there is nothing to sign out of.
         /// </summary>
         public void Logout()
         {
-            skyDrive.Logout();
+            if (skyDrive != null)
+            {
+                skyDrive.Logout();
+            }
         }
 
         public String SpeedFast
