@@ -84,10 +84,7 @@ namespace PriviDor.View
                         vm.SelectedItem = vm.VideoList[(int)PlayContext.SharingIndex];
                         vm.SelectedItem.Selected = true;
                         base.UpdateLayout();
-                        // Setting SelectedItem here raises videoSelected, which resets it to null
-                        // after handling.
-                        VideoItemList.SelectedItem = vm.SelectedItem;
-                        VideoItemList.ScrollIntoView(VideoItemList.SelectedItem);
+                        VideoItemList.ScrollIntoView(vm.SelectedItem);
                     }
                     catch (Exception)
                     {
