@@ -37,6 +37,24 @@ namespace PriviDor.Tests
             return state;
         }
 
+        /// <summary>Connects the TV unless it is the connected renderer already (a reconnect would report it lost).</summary>
+        static void ConnectTv()
+        {
+            Func<bool> onTv = () => App.PlaytoContext.Connected && App.PlaytoContext.CurrentDMR.DeviceUDN == PhoneApp.Tv;
+            PhoneApp.Ui.Invoke(() =>
+            {
+                if (!onTv())
+                {
+                    if (App.PlaytoContext.Connected)
+                    {
+                        ((PlayToContext)App.PlaytoContext).SetUserInitiatedDisconnect();
+                    }
+                    App.PlayToConnect.ConnectToDMR(PhoneApp.Tv);
+                }
+            });
+            PhoneApp.WaitFor(onTv);
+        }
+
         static void Click(string text)
         {
             PhoneApp.WaitFor(() => ((VideoHubPage)App.RootFrame.Content).ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().Any(b => b.Text == text && b.IsEnabled));
@@ -50,8 +68,7 @@ namespace PriviDor.Tests
             PhoneApp.WaitFor(() => App.RootFrame.Content is VideoHubPage page && List(page).Items.Count > 0);
             PhoneApp.Ui.Invoke(() => Assert.Equal(new[] { "clip", "trip" }, List((VideoHubPage)App.RootFrame.Content).Items.Cast<VideoObject>().Select(v => v.Name)));
 
-            PhoneApp.Ui.Invoke(() => App.PlayToConnect.ConnectToDMR(PhoneApp.Tv));
-            PhoneApp.WaitFor(() => App.PlaytoContext.Connected && App.PlaytoContext.CurrentDMR.DeviceUDN == PhoneApp.Tv);
+            ConnectTv();
             var tv = new UPnpClientRT();
             tv.SetSelectedRenderer(PhoneApp.Tv);
             PhoneApp.Ui.Invoke(() => List((VideoHubPage)App.RootFrame.Content).SelectedItem = List((VideoHubPage)App.RootFrame.Content).Items[0]);
@@ -82,8 +99,7 @@ namespace PriviDor.Tests
         {
             PhoneApp.Ui.Invoke(() => App.RootFrame.Navigate(new Uri("/View/VideoHubPage.xaml", UriKind.Relative)));
             PhoneApp.WaitFor(() => App.RootFrame.Content is VideoHubPage page && List(page).Items.Count > 0);
-            PhoneApp.Ui.Invoke(() => App.PlayToConnect.ConnectToDMR(PhoneApp.Tv));
-            PhoneApp.WaitFor(() => App.PlaytoContext.Connected && App.PlaytoContext.CurrentDMR.DeviceUDN == PhoneApp.Tv);
+            ConnectTv();
             PhoneApp.Ui.Invoke(() => List((VideoHubPage)App.RootFrame.Content).SelectedItem = List((VideoHubPage)App.RootFrame.Content).Items[0]);
             PhoneApp.WaitFor(() => App.PlaytoContext.IsPlaying);
             var shared = ((PlayToContext)App.PlaytoContext).CurrentSharingItem;
