@@ -229,6 +229,11 @@ namespace PriviDor.View
                     {
                         GoToConnectionPage();
                     }
+                    else if (App.PlayToConnect.Cloud)
+                    {
+                        // No download finishes to start it, so it is played here.
+                        PlayContext.Play();
+                    }
                     // Hands this album's queue to the downloader so later download events match
                     // vm.MediaQ.Id.
                     if (App.Skydrive.MediaQ.Id != vm.MediaQ.Id)

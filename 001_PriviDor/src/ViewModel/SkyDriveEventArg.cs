@@ -7,6 +7,7 @@ namespace PriviDor.ViewModel
         public enum State
         {
             Error,
+            ErrorNotSet = Error,
             Info,
             DownloadCompleted
         }
