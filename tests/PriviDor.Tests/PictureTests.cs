@@ -193,11 +193,8 @@ namespace PriviDor.Tests
 
             // Fast is 3 s in the packaged settings.
             WaitShown(_phone.Media.PathOf("Pictures/Camera Roll/b.png"), 8);
-            PhoneApp.WaitFor(() =>
-            {
-                IModel shown = ((PictureAlbumPageViewModel)page.DataContext).SelectedItem;
-                return shown != null && shown.Selected && ((MediaObject)shown).Name == "b.png";
-            });
+            // The tile of the picture shown is marked.
+            PhoneApp.WaitFor(() => Tile(page, "b.png").selectedMark.IsChecked == true && Tile(page, "a.jpg").selectedMark.IsChecked == false);
 
             ClickBarButton(page, "play/pause");
             Assert.False(PhoneApp.Ui.Invoke(() => App.PlaytoContext.IsSlideShow));
