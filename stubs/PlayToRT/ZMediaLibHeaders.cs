@@ -1,6 +1,7 @@
 // Stand-in for the phone media library's metadata reader: picture width and height from the image
-// header (JPEG frame header, PNG IHDR, GIF screen descriptor, BMP info header) and the length and
-// bitrate of a WAV file from its fmt and data chunks.
+// header (JPEG frame header, PNG IHDR, GIF screen descriptor, BMP info header), the length and
+// bitrate of a WAV file from its fmt and data chunks, and of an MP3 file from its first MPEG audio
+// frame header (with the frame count of a Xing/Info header when there is one).
 using System;
 using System.IO;
 
@@ -121,6 +122,68 @@ namespace PlayToRT
                 }
             }
             return false;
+        }
+
+        static readonly int[,] _mpegBitrates =
+        {
+            { 0, 32, 64, 96, 128, 160, 192, 224, 256, 288, 320, 352, 384, 416, 448 },
+            { 0, 32, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320, 384 },
+            { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 },
+            { 0, 32, 48, 56, 64, 80, 96, 112, 128, 144, 160, 176, 192, 224, 256 },
+            { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160 }
+        };
+        static readonly int[] _mpegSampleRates = { 44100, 48000, 32000 };
+
+        /// <summary>
+        /// Duration in ms and bitrate in bits/s of an MPEG audio file: past an ID3v2 tag, the first
+        /// frame header; the frame count of its Xing/Info header, else the file's audio bytes at
+        /// the header's bitrate. False when no frame header starts the audio.
+        /// </summary>
+        public static bool ReadMpegAudio(string path, out int duration, out int bitrate)
+        {
+            duration = 0;
+            bitrate = 0;
+            using (FileStream stream = File.OpenRead(path))
+            {
+                byte[] head = new byte[10];
+                long start = 0;
+                if (ReadFully(stream, head, 10) == 10 && Tag(head, 0).StartsWith("ID3"))
+                {
+                    start = 10 + ((head[6] & 0x7F) << 21 | (head[7] & 0x7F) << 14 | (head[8] & 0x7F) << 7 | (head[9] & 0x7F)) + ((head[5] & 0x10) != 0 ? 10 : 0);
+                }
+                byte[] frame = new byte[44];
+                stream.Position = start;
+                if (ReadFully(stream, frame, 4) < 4 || frame[0] != 0xFF || (frame[1] & 0xE0) != 0xE0)
+                {
+                    return false;
+                }
+                int version = (frame[1] >> 3) & 3;      // 3 MPEG-1, 2 MPEG-2, 0 MPEG-2.5
+                int layer = 4 - ((frame[1] >> 1) & 3);  // 1, 2 or 3
+                int bitrateIndex = frame[2] >> 4;
+                int rateIndex = (frame[2] >> 2) & 3;
+                if (version == 1 || layer == 4 || bitrateIndex == 0 || bitrateIndex == 15 || rateIndex == 3)
+                {
+                    return false;
+                }
+                bitrate = 1000 * _mpegBitrates[version == 3 ? layer - 1 : (layer == 1 ? 3 : 4), bitrateIndex];
+                int sampleRate = _mpegSampleRates[rateIndex] >> (version == 3 ? 0 : (version == 2 ? 1 : 2));
+                int samples = layer == 1 ? 384 : (layer == 3 && version != 3 ? 576 : 1152);
+                // A Layer III Xing/Info header follows the side information: its flags, then the
+                // frame count when flag bit 0 is set.
+                bool mono = (frame[3] >> 6) == 3;
+                int side = version == 3 ? (mono ? 17 : 32) : (mono ? 9 : 17);
+                string tag = ReadFully(stream, frame, 44) == 44 ? Tag(frame, side) : "";
+                if (layer == 3 && (tag == "Xing" || tag == "Info") && (frame[side + 7] & 1) != 0)
+                {
+                    long frames = (uint)BigEndian(frame, side + 8, 4);
+                    duration = (int)(frames * samples * 1000 / sampleRate);
+                }
+                else
+                {
+                    duration = (int)((stream.Length - start) * 8000 / bitrate);
+                }
+                return true;
+            }
         }
 
         static int ReadFully(Stream stream, byte[] buffer, int count)
