@@ -192,7 +192,8 @@ namespace PriviDor
         // This code will not execute when the application is deactivated
         private void Application_Closing(object sender, ClosingEventArgs e)
         {
-            if (PlayToConnect.OneDrive)
+            // Skydrive exists only when OneDrive was on at start; the setting may have changed since.
+            if (Skydrive != null)
             {
                 Skydrive.Dispose();
             }
@@ -227,7 +228,7 @@ namespace PriviDor
             }
 
             // release resource
-            if(PlayToConnect.OneDrive)
+            if(Skydrive != null)
             {
                 Skydrive.Dispose();
             }

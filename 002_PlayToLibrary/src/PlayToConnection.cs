@@ -527,8 +527,12 @@ namespace PlayToLibrary
             else
             {
                 WifiName = null;
-                // Losing Wi-Fi drops every renderer. LastUDN is kept so that DeviceAdded can
-                // reconnect when the network returns.
+                // Losing Wi-Fi drops every renderer. The current one becomes LastUDN so that
+                // DeviceAdded can reconnect it when the network returns.
+                if (CurrentDMR != null)
+                {
+                    LastUDN = CurrentDMR.DeviceUDN;
+                }
                 Destroy(true);
                 _dmrList.CollectionChanged += OnDmrChanged;
             }

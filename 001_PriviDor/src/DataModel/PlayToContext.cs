@@ -323,9 +323,9 @@ namespace PriviDor.DataModel
                     foreach (string fileName in allfiles)
                     {
                         // && binds tighter than ||, so any name containing "jpg" or "JPG" matches
-                        // whatever the OneDrive setting. The root id test needs OneDrive on and a
-                        // non-empty RootId.
-                        if (fileName.Contains("jpg") || fileName.Contains("JPG") || (App.PlayToConnect.OneDrive) && !(string.IsNullOrEmpty(App.Skydrive.RootId)) && fileName.Contains(App.Skydrive.RootId))
+                        // whatever the OneDrive setting. The root id test needs OneDrive on, its
+                        // instance (made at start only) and a non-empty RootId.
+                        if (fileName.Contains("jpg") || fileName.Contains("JPG") || (App.PlayToConnect.OneDrive) && App.Skydrive != null && !(string.IsNullOrEmpty(App.Skydrive.RootId)) && fileName.Contains(App.Skydrive.RootId))
                         {
 
                             // A file that cannot be deleted is skipped and the loop carries on
