@@ -38,6 +38,7 @@ namespace PriviDor.Tests
         /// <summary>Back to the page the app started on, as the other tests expect.</summary>
         public void Dispose()
         {
+            App.PlayToConnect.ConnectionEventHandler -= OnConnectionEvent;
             while (PhoneApp.Ui.Invoke(() => App.RootFrame.CanGoBack))
             {
                 PhoneApp.Ui.Invoke(() => App.RootFrame.GoBack());
@@ -109,7 +110,6 @@ namespace PriviDor.Tests
                 popup.Button1.PerformTap();
             });
             PhoneApp.WaitFor(() => !VisualTreeHelper.GetOpenPopups().Any() && !ErrorPopup.IsVisible);
-            App.PlayToConnect.ConnectionEventHandler -= OnConnectionEvent;
         }
 
         static string RendererUri()
