@@ -1104,8 +1104,10 @@ namespace PriviDor.DataModel
                                     if (SharingType == MediaType.IMAGE)
                                     {
                                         // Images come back in remote mode, so a later Inactive
-                                        // report stops sharing rather than advancing a slideshow.
+                                        // report stops sharing rather than advancing a slideshow,
+                                        // and a slideshow's pending advance is dropped.
                                         _playMode = PlayMode.remote;
+                                        _advanceOnTimeout.Stop();
                                     }
                                     if (App.BackgroundState == BackgroundPlay.Off && Cloud)
                                     {

@@ -77,19 +77,21 @@ namespace Microsoft.Phone.Shell
         /// <summary>Host: the app comes back; instancePreserved false after tombstoning.</summary>
         public void RaiseActivated(bool instancePreserved)
         {
+            System.Windows.Threading.DispatcherTimer.Dormant = false;
             if (Activated != null)
             {
                 Activated(this, new ActivatedEventArgs(instancePreserved));
             }
         }
 
-        /// <summary>Host: the app goes to the background; the settings are saved afterwards.</summary>
+        /// <summary>Host: the app goes to the background (dormant: its DispatcherTimers stop ticking until Activated); the settings are saved afterwards.</summary>
         public void RaiseDeactivated()
         {
             if (Deactivated != null)
             {
                 Deactivated(this, new DeactivatedEventArgs());
             }
+            System.Windows.Threading.DispatcherTimer.Dormant = true;
             IsolatedStorageSettings.SaveIfLoaded();
         }
 

@@ -313,9 +313,15 @@ namespace System.Windows.Threading
         }
     }
 
-    /// <summary>A timer whose Tick runs on the UI thread, in real time.</summary>
+    /// <summary>
+    /// A timer whose Tick runs on the UI thread, in real time; while the app is dormant
+    /// (deactivated with its instance kept) it does not tick, as the phone suspends the app.
+    /// </summary>
     public class DispatcherTimer
     {
+        /// <summary>Set by PhoneApplicationService from Deactivated until Activated.</summary>
+        internal static volatile bool Dormant;
+
         readonly object _lock = new object();
         Timer _timer;
         TimeSpan _interval;
@@ -396,7 +402,7 @@ namespace System.Windows.Threading
                 lock (_lock)
                 {
                     _tickQueued = false;
-                    if (generation != _generation || !IsEnabled)
+                    if (generation != _generation || !IsEnabled || Dormant)
                     {
                         return;
                     }
