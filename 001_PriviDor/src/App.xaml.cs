@@ -538,7 +538,7 @@ namespace PriviDor
         /// <summary>
         /// The item and id queue are written on every deactivation. The OneDrive entry is written
         /// only while OneDrive is on, the share is from the cloud, and the shared media dictionary
-        /// has entries.
+        /// has entries; otherwise an earlier one is removed, so a relaunch restores the local item.
         /// </summary>
         private void StoreSharingState()
         {
@@ -562,6 +562,7 @@ namespace PriviDor
             {
                 Settings.Add(IDLIST_KEY, idqueue);
             }
+            Settings.Remove(SKYDRIVEMEDIA_KEY);
             if (PlayToConnect.OneDrive)
             {
                 if (PlaytoContext.Cloud && Skydrive.SkyDriveMediaShared != null && Skydrive.SkyDriveMediaShared.Count > 0)
