@@ -1015,7 +1015,7 @@ namespace PriviDor.DataModel
         }
         private void SetLastSharedImage()
         {
-            if (_sharingItemInfo != null && _sharingItemInfo.ContainsKey("FilePath") && !_connecInterface.Cloud)
+            if (_sharingItemInfo != null && _sharingItemInfo.ContainsKey("FilePath") && !Cloud)
             {
                 LastSharedImagePath = _sharingItemInfo["FilePath"].ToString();
 
