@@ -281,7 +281,7 @@ namespace PlayToRT
 
         public int SubscribeUpnpEvent(bool avt)
         {
-            return OnSelected(r => { _subscribed = true; return 0; });
+            return OnSelected(r => { _subscribed = true; r.Print("Subscribe"); return 0; });
         }
 
         public int UnSubscribeUpnpEvent()

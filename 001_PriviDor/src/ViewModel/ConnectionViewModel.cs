@@ -169,7 +169,7 @@ namespace PriviDor.ViewModel
             
             CurrentSSID = _connectionInterface.GetCurrentSSID();
 
-            if (_currentSSID != null)
+            if (_connected)
             {
                 // One-shot search window: the first tick, after 10 seconds, ends the search, shows
                 // the empty-list text if no player was found, and stops the timer.
