@@ -441,8 +441,11 @@ namespace PlayToLibrary
                             lock (_lock)
                             {
                                 // The renderer must be in the list before ConnectToDMR can find it
-                                // by UDN.
-                                _dmrList.Add(CreateDMRObject(_upnpClient, LastUDN, replacedfriendlyName));
+                                // by UDN; one listed already (announced again) is not added twice.
+                                if (_dmrList.Where(x => x.DeviceUDN == LastUDN).SingleOrDefault() == null)
+                                {
+                                    _dmrList.Add(CreateDMRObject(_upnpClient, LastUDN, replacedfriendlyName));
+                                }
                             }
                             ConnectToDMR(LastUDN);
                             LastUDN = null;
