@@ -35,6 +35,7 @@ namespace PriviDor.View
             base.OnNavigatedTo(e);
             vm.SkyDriveEvent += vm_SkyDriveEvent;
             VolumeControl.VolumeChanged += new CustomControl.VolumeControl.VolumeEVent(VolumeControl_VolumeChanged);
+            SeekController.MediaPositionChanged += new CustomControl.SeekControl.SeekEvent(SeekController_MediaPositionChanged);
             App.Skydrive.DownloadDone += SkyDrive_DownloadDone;
             timer_ = new DispatcherTimer();
             timer_.Interval = TimeSpan.FromSeconds(10);
@@ -127,6 +128,7 @@ namespace PriviDor.View
             CloseVolumeControl();
             CloseSeekControl();
             VolumeControl.VolumeChanged -= new CustomControl.VolumeControl.VolumeEVent(VolumeControl_VolumeChanged);
+            SeekController.MediaPositionChanged -= new CustomControl.SeekControl.SeekEvent(SeekController_MediaPositionChanged);
             vm.SkyDriveEvent -= vm_SkyDriveEvent;
             App.Skydrive.DownloadDone -= SkyDrive_DownloadDone;
             if (timer_ != null)
