@@ -171,6 +171,32 @@ namespace PriviDor.Tests
         }
 
         [Fact]
+        public void APictureTappedBeforeATvIsConnectedIsSentOnceOneIsPicked()
+        {
+            PhoneApp.Ui.Invoke(() =>
+            {
+                ((PlayToContext)App.PlaytoContext).SetUserInitiatedDisconnect();
+                App.PlayToConnect.Deactivate();
+                App.PlayToConnect.Activate();
+            });
+            PhoneApp.WaitFor(() => !App.PlaytoContext.Connected && App.PlayToConnect.DMRList.Any(d => d.DeviceUDN == PhoneApp.Tv));
+            var hub = OpenHub();
+            PhoneApp.Ui.Invoke(() => hub.AlbumList.SelectedItem = hub.AlbumList.ItemsSource.Cast<MediaObject>().First(a => a.Name == "Camera Roll"));
+            PhoneApp.WaitFor(() => App.RootFrame.Content is PictureAlbumPage);
+            var page = (PictureAlbumPage)PhoneApp.Ui.Invoke(() => App.RootFrame.Content);
+            PhoneApp.Ui.Invoke(() => Tile(page, "a.jpg").thumbnail.PerformTap());
+
+            PhoneApp.WaitFor(() => App.RootFrame.Content is ConnectionView);
+            PhoneApp.Ui.Invoke(() =>
+            {
+                var list = ((ConnectionView)App.RootFrame.Content).RendererList;
+                list.SelectedItem = list.Items.Cast<PlayToLibrary.Interface.IDMR>().Single(d => d.DeviceUDN == PhoneApp.Tv);
+            });
+            PhoneApp.WaitFor(() => App.RootFrame.Content == page);
+            WaitShown(_phone.Media.PathOf("Pictures/Camera Roll/a.jpg"));
+        }
+
+        [Fact]
         public void AFolderTileOpensTheSubFoldersPage()
         {
             var page = OpenCameraRoll();

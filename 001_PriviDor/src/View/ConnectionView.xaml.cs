@@ -82,6 +82,8 @@ namespace PriviDor.View
             }
             else
             {
+                // The page the user came from sends the item that was waiting for a TV.
+                App.PlaytoContext.AutoShareAfterConnection = true;
                 NavigationService.GoBack();
             }
         }
