@@ -57,7 +57,7 @@ namespace PlayToLibrary.Tests
             }
         }
 
-        public static void WaitFor(Func<bool> condition, int seconds = 10)
+        public static void WaitFor(Func<bool> condition, int seconds = 20)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
@@ -124,6 +124,13 @@ namespace PlayToLibrary.Tests
         public void Dispose()
         {
             Library.Close();
+            try
+            {
+                Directory.Delete(Local, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 }

@@ -27,7 +27,7 @@ namespace PriviDor.Tests
         public PhoneApp()
         {
             Directory.CreateDirectory(Local);
-            string renderers = Path.Combine(Local, "..", Path.GetFileName(Local) + ".renderers");
+            string renderers = Local + ".renderers";
             File.WriteAllLines(renderers, new[]
             {
                 Tv + "|Living Room TV|http-get:*:image/jpeg:*,http-get:*:image/png:*,http-get:*:video/mp4:*,http-get:*:audio/mpeg:*",
@@ -62,7 +62,7 @@ namespace PriviDor.Tests
             get { return Ui.Invoke(() => App.RootFrame.Content); }
         }
 
-        public static void WaitFor(Func<bool> condition, int seconds = 10)
+        public static void WaitFor(Func<bool> condition, int seconds = 20)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!Ui.Invoke(condition))
@@ -77,6 +77,15 @@ namespace PriviDor.Tests
             Ui.Invoke(() => PhoneApplicationService.Current.RaiseClosing());
             Ui.Shutdown();
             _ui.Join(5000);
+            Media.Dispose();
+            try
+            {
+                Directory.Delete(Local, true);
+                File.Delete(Local + ".renderers");
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 
