@@ -15,6 +15,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using PlayToRT;
 
 namespace Microsoft.Live
 {
@@ -231,7 +232,7 @@ namespace Microsoft.Live
             item["source"] = source;
             if (Photos.Contains(extension))
             {
-                MediaInfo.ImageSize(full, out int width, out int height);
+                ZMediaLibHeaders.ReadImageSize(full, out int width, out int height);
                 item["type"] = "photo";
                 item["picture"] = source;
                 item["width"] = width;
@@ -244,7 +245,8 @@ namespace Microsoft.Live
                 item["artist"] = null;
                 item["album"] = null;
                 item["genre"] = null;
-                item["duration"] = MediaInfo.WavDurationMs(full);
+                ZMediaLibHeaders.ReadWave(full, out int duration, out int bitrate);
+                item["duration"] = duration;
             }
             else if (Videos.Contains(extension))
             {
