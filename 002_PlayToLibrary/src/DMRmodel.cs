@@ -377,7 +377,7 @@ namespace PlayToLibrary
                     itemParameters["4KHD"] = this._settings.TVResolution;
                 }
 
-                itemParameters["Cloud"] = this._settings.Cloud;
+                itemParameters["Cloud"] = this._settings.Cloud && itemParameters.ContainsKey("DownloadUri");
                 this._dmrActionLoop.Enqueue(CommandFactory.CreateCommand(DMRCommand.SetTransportUri, this._upnpClient, itemParameters));
                 // This path applies only to a device named exactly "Xbox 360" playing a video
                 // whose path contains "mp4". Play is then sent outside the action loop after a

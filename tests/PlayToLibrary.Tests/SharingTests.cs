@@ -34,6 +34,29 @@ namespace PlayToLibrary.Tests
         }
 
         [Fact]
+        public void WithCloudPlayOnAPhoneItemIsServedByThePhoneAndACloudItemByItsOwnAddress()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Library.OneDrive = true;
+                phone.Library.Cloud = true;
+                phone.Connect(Phone.Tv);
+                string picture = phone.Jpeg("phone.jpg", 640, 480);
+                var local = Phone.Item("p1", MediaType.Picture, FormatCode.PTP_FORMATCODE_IMAGE_EXIF, picture, 640, 480);
+                phone.Library.CurrentDMR.StartSharingMedia(local);
+                Phone.WaitFor(() => local.ContainsKey("MediaUri"));
+                Assert.StartsWith("http://127.0.0.1:", (string)local["MediaUri"]);
+                Assert.Contains("/MediaSharing/", (string)local["MediaUri"]);
+
+                var cloud = Phone.Item("c1", MediaType.Picture, FormatCode.PTP_FORMATCODE_IMAGE_EXIF, picture, 640, 480);
+                cloud["DownloadUri"] = "http://127.0.0.1:9/cloud/top.jpg";
+                phone.Library.CurrentDMR.StartSharingMedia(cloud);
+                Phone.WaitFor(() => cloud.ContainsKey("MediaUri"));
+                Assert.Equal("http://127.0.0.1:9/cloud/top.jpg", cloud["MediaUri"]);
+            }
+        }
+
+        [Fact]
         public void PauseContinueVolumeSeekAndStopReachTheRenderer()
         {
             using (var phone = new Phone())
