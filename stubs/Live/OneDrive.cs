@@ -245,14 +245,19 @@ namespace Microsoft.Live
                 item["artist"] = null;
                 item["album"] = null;
                 item["genre"] = null;
-                ZMediaLibHeaders.ReadWave(full, out int duration, out int bitrate);
+                int duration, bitrate;
+                if (!ZMediaLibHeaders.ReadWave(full, out duration, out bitrate) && extension == ".mp3")
+                {
+                    ZMediaLibHeaders.ReadMpegAudio(full, out duration, out bitrate);
+                }
                 item["duration"] = duration;
             }
             else if (Videos.Contains(extension))
             {
+                ZMediaLibHeaders.ReadIsoMedia(full, out int duration, out int bitrate);
                 item["type"] = "video";
-                item["duration"] = 0;
-                item["bitrate"] = 0;
+                item["duration"] = duration;
+                item["bitrate"] = bitrate;
                 item["width"] = 0;
                 item["height"] = 0;
             }

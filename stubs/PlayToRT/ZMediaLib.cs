@@ -1,9 +1,9 @@
 // Stand-in for the phone's native media library (PlayToRT.ZMediaLibRT and its enums), which
 // ZMediaLibAdapter wraps: the pictures, music, playlists and videos of the folder named by
 // PHONE_MEDIA (laid out as ZMediaLibCatalog.cs says), with ids from a sorted scan, lists handed
-// out by handle, attributes read from the files (a WAV or MP3 song's duration from its header),
-// and the native 2-call protocol for strings and thumbnails (a zero-length buffer returns the
-// needed length).
+// out by handle, attributes read from the files (a WAV or MP3 song's or an MP4 video's duration
+// from its header), and the native 2-call protocol for strings and thumbnails (a zero-length
+// buffer returns the needed length).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -236,7 +236,8 @@ namespace PlayToRT
                     int duration, bitrate;
                     if ((item.Kind == ZMediaLibItemKind.Song || item.Kind == ZMediaLibItemKind.Video)
                         && (ZMediaLibHeaders.ReadWave(item.Path, out duration, out bitrate)
-                            || (item.FormatCode == 0x3009 && ZMediaLibHeaders.ReadMpegAudio(item.Path, out duration, out bitrate))))
+                            || (item.FormatCode == 0x3009 && ZMediaLibHeaders.ReadMpegAudio(item.Path, out duration, out bitrate))
+                            || ZMediaLibHeaders.ReadIsoMedia(item.Path, out duration, out bitrate)))
                     {
                         found = attr == ZMediaLibItemIntAttribute.Audio_Duration ? duration : bitrate;
                     }

@@ -1,7 +1,8 @@
 // Stand-in for the phone media library's metadata reader: picture width and height from the image
 // header (JPEG frame header, PNG IHDR, GIF screen descriptor, BMP info header), the length and
-// bitrate of a WAV file from its fmt and data chunks, and of an MP3 file from its first MPEG audio
-// frame header (with the frame count of a Xing/Info header when there is one).
+// bitrate of a WAV file from its fmt and data chunks, of an MP3 file from its first MPEG audio
+// frame header (with the frame count of a Xing/Info header when there is one), and of an ISO media
+// file (MP4, M4V, MOV...) from the movie header (mvhd) inside its moov box.
 using System;
 using System.IO;
 
@@ -184,6 +185,61 @@ namespace PlayToRT
                 }
                 return true;
             }
+        }
+
+        /// <summary>
+        /// Duration in ms and average bitrate in bits/s of an ISO media file: the timescale and
+        /// duration of the mvhd box inside the top-level moov box. False when no such box is found.
+        /// </summary>
+        public static bool ReadIsoMedia(string path, out int duration, out int bitrate)
+        {
+            duration = 0;
+            bitrate = 0;
+            using (FileStream stream = File.OpenRead(path))
+            {
+                byte[] box = new byte[32];
+                long end = stream.Length;
+                while (stream.Position + 8 <= end && ReadFully(stream, box, 8) == 8)
+                {
+                    long start = stream.Position - 8;
+                    long size = (uint)BigEndian(box, 0, 4);
+                    string type = Tag(box, 4);
+                    if (size == 1 && ReadFully(stream, box, 8) == 8)
+                    {
+                        size = (long)BigEndian(box, 0, 4) << 32 | (uint)BigEndian(box, 4, 4);
+                    }
+                    else if (size == 0)
+                    {
+                        size = end - start;
+                    }
+                    if (size < stream.Position - start || start + size > end)
+                    {
+                        return false;
+                    }
+                    if (type == "moov")
+                    {
+                        // Inside moov the boxes are walked the same way, up to its end.
+                        end = start + size;
+                        continue;
+                    }
+                    if (type == "mvhd" && ReadFully(stream, box, 32) == 32)
+                    {
+                        // Version 1 has 64-bit creation, modification and duration fields.
+                        bool wide = box[0] == 1;
+                        long timescale = (uint)BigEndian(box, wide ? 20 : 12, 4);
+                        long units = wide ? (long)BigEndian(box, 24, 4) << 32 | (uint)BigEndian(box, 28, 4) : (uint)BigEndian(box, 16, 4);
+                        if (timescale == 0)
+                        {
+                            return false;
+                        }
+                        duration = (int)(units * 1000 / timescale);
+                        bitrate = duration > 0 ? (int)(stream.Length * 8000 / duration) : 0;
+                        return true;
+                    }
+                    stream.Position = start + size;
+                }
+            }
+            return false;
         }
 
         static int ReadFully(Stream stream, byte[] buffer, int count)

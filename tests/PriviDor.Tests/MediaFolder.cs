@@ -6,7 +6,7 @@ namespace PriviDor.Tests
 {
     /// <summary>
     /// A phone media folder (the PHONE_MEDIA layout) written in a temp dir, with tiny real image
-    /// headers and WAV files.
+    /// headers, WAV files and an MP4 movie header.
     /// </summary>
     public sealed class MediaFolder : IDisposable
     {
@@ -30,7 +30,7 @@ namespace PriviDor.Tests
             Write("Music/.Ghost/Any/y.mp3", new byte[10]);
             Directory.CreateDirectory(Path.Combine(Root, "Music/Gamma"));
             Write("Playlists/Mix.m3u", Text("# comment", "Beta/Second/03.wma", "Alpha\\First\\01.wav", "Alpha/.Hidden Album/x.mp3", "none.mp3"));
-            Write("Videos/clip.mp4", new byte[20]);
+            Write("Videos/clip.mp4", Mp4(1000, 20000));
             Write("Videos/.private.mp4", new byte[20]);
             Write("Videos/Holiday/trip.avi", new byte[20]);
             Write("Videos/.old/x.wmv", new byte[20]);
@@ -132,6 +132,25 @@ namespace PriviDor.Tests
                 w.Write((short)1);
                 w.Write((short)24);
                 w.Write(new byte[24]);
+            });
+        }
+
+        /// <summary>An ftyp box, then a moov box holding a version 0 mvhd: timescale and duration.</summary>
+        static byte[] Mp4(int timescale, int duration)
+        {
+            return Build(w =>
+            {
+                BigEndian(w, 16, 4);
+                w.Write(Encoding.ASCII.GetBytes("ftypisom"));
+                BigEndian(w, 512, 4);
+                BigEndian(w, 8 + 8 + 100, 4);
+                w.Write(Encoding.ASCII.GetBytes("moov"));
+                BigEndian(w, 8 + 100, 4);
+                w.Write(Encoding.ASCII.GetBytes("mvhd"));
+                w.Write(new byte[12]);
+                BigEndian(w, timescale, 4);
+                BigEndian(w, duration, 4);
+                w.Write(new byte[80]);
             });
         }
 
