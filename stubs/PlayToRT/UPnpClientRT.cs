@@ -19,6 +19,9 @@ namespace PlayToRT
         static readonly List<UPnpClientRT> _discovering = new List<UPnpClientRT>();
         static bool _wifiOn = true;
 
+        /// <summary>How long (ms) the renderers take to answer a discovery search.</summary>
+        const int DiscoveryAnswerDelay = 500;
+
         readonly object _lock = new object();
         readonly Dictionary<string, string> _served = new Dictionary<string, string>();
         HttpListener _listener;
@@ -117,9 +120,15 @@ namespace PlayToRT
             }
             foreach (UPnpClientRT client in Listeners())
             {
-                client.DeviceEvent?.Invoke(DeviceEventType.DeviceAdded,
-                    string.Join("|", renderers.Select(r => r.Udn)), string.Join("|", renderers.Select(r => r.Name)));
+                client.Hear(renderers);
             }
+        }
+
+        /// <summary>The renderers' answers reach this client as one DeviceAdded.</summary>
+        void Hear(List<Renderer> renderers)
+        {
+            DeviceEvent?.Invoke(DeviceEventType.DeviceAdded,
+                string.Join("|", renderers.Select(r => r.Udn)), string.Join("|", renderers.Select(r => r.Name)));
         }
 
         /// <summary>The selected renderer, or null when it is gone or the Wi-Fi is off.</summary>
@@ -248,7 +257,10 @@ namespace PlayToRT
             }
         }
 
-        /// <summary>Runs discovery: the renderers on the network announce themselves.</summary>
+        /// <summary>
+        /// Runs discovery: the renderers on the network answer later, from another thread, as
+        /// answers from the network do; a client that stopped listening by then hears nothing.
+        /// </summary>
         public int RegisterUpnpConfigChangeAndDeviceDiscovery()
         {
             lock (_registryLock)
@@ -258,15 +270,14 @@ namespace PlayToRT
                     _discovering.Add(this);
                 }
             }
-            if (_wifiOn)
+            Task.Delay(DiscoveryAnswerDelay).ContinueWith(_ =>
             {
                 List<Renderer> renderers = Snapshot();
-                if (renderers.Count > 0)
+                if (_wifiOn && renderers.Count > 0 && Listeners().Contains(this))
                 {
-                    DeviceEvent?.Invoke(DeviceEventType.DeviceAdded,
-                        string.Join("|", renderers.Select(r => r.Udn)), string.Join("|", renderers.Select(r => r.Name)));
+                    Hear(renderers);
                 }
-            }
+            });
             return 0;
         }
 

@@ -96,6 +96,7 @@ namespace PriviDor.Tests
         /// <summary>Picks the renderer on the page; the page goes back once it is connected.</summary>
         static void Select(ConnectionView page, string udn)
         {
+            PhoneApp.WaitFor(() => Ui(() => Named<ListBox>(page, "RendererList").Items.Cast<IDMR>().Any(d => d.DeviceUDN == udn)));
             Ui(() =>
             {
                 ListBox list = Named<ListBox>(page, "RendererList");
@@ -270,9 +271,16 @@ namespace PriviDor.Tests
             PhoneApp.WaitFor(() => play.IsEnabled, 15);
             Ui(() => play.PerformClick());
             PhoneApp.WaitFor(() => StateOf(PhoneApp.Tv) == DMRState.Paused && App.PlaytoContext.IsPlayStatePaused);
-            // The clip has no known length, so the seek control can only take it back to 0.
-            Ui(() => App.PlaytoContext.MediaPositionChanged());
-            PhoneApp.WaitFor(() => Renderer(PhoneApp.Tv).GetMediaCurrentTimePosition(out int s) == 0 && s == 0);
+            // The clip's length (20 s) is read from its movie header and bounds the seek control.
+            Menu(page, "seek");
+            Ui(() =>
+            {
+                Slider seek = Named<Slider>(Named<SeekControl>(page, "SeekController"), "SeekSlider");
+                Assert.Equal(20, seek.Maximum);
+                seek.Value = 12;
+            });
+            PhoneApp.WaitFor(() => Renderer(PhoneApp.Tv).GetMediaCurrentTimePosition(out int s) == 0 && s == 12);
+            Ui(() => Assert.True(Named<Canvas>(page, "HitTestCanvas").PerformTap()));
             Ui(() => play.PerformClick());
             PhoneApp.WaitFor(() => StateOf(PhoneApp.Tv) == DMRState.Playing && App.PlaytoContext.IsPlaying);
 

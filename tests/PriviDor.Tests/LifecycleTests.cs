@@ -121,8 +121,22 @@ namespace PriviDor.Tests
             PhoneApp.WaitFor(() => App.RootFrame.Content is LandingPage && !App.RootFrame.CanGoBack);
         }
 
+        /// <summary>Another app opens a playto: link to the renderer: the running app is resumed, reset and sent to the launch URI.</summary>
+        static void DeepLink(string udn)
+        {
+            object before = PhoneApp.Ui.Invoke(() => App.RootFrame.Content);
+            PhoneApp.Ui.Invoke(() =>
+            {
+                Deactivate();
+                PhoneApplicationService.Current.RaiseActivated(true);
+                App.RootFrame.ResetNavigation();
+                App.RootFrame.Navigate(new Uri("/Protocol?encodedLaunchUri=" + Uri.EscapeDataString("playto:connect?UDN=" + udn), UriKind.Relative));
+            });
+            PhoneApp.WaitFor(() => App.RootFrame.Content is LandingPage && App.RootFrame.Content != before && !App.RootFrame.CanGoBack);
+        }
+
         [Fact]
-        public void ADeepLinkLandsOnTheStartPageAndTheLibraryConnectsItsRendererWhenDiscovered()
+        public void ADeepLinkConnectsTheRendererItNamesWhenDiscoveredInsteadOfTheLastOne()
         {
             PhoneApp.Ui.Invoke(() =>
             {
@@ -131,26 +145,13 @@ namespace PriviDor.Tests
                     App.PlaytoContext.Stop();
                 }
             });
-            object before = PhoneApp.Ui.Invoke(() => App.RootFrame.Content);
-            try
-            {
-                // Off the Wi-Fi no renderer is connected, stored, or found before the link is read.
-                Wifi(false);
-                PhoneApp.Ui.Invoke(() =>
-                {
-                    // A protocol launch of the running app: resumed, reset, sent to the launch URI.
-                    Deactivate();
-                    PhoneApplicationService.Current.RaiseActivated(true);
-                    App.RootFrame.ResetNavigation();
-                    App.RootFrame.Navigate(new Uri("/Protocol?encodedLaunchUri=" + Uri.EscapeDataString("playto:connect?UDN=" + Bedroom), UriKind.Relative));
-                });
-                PhoneApp.WaitFor(() => App.RootFrame.Content is LandingPage && App.RootFrame.Content != before && !App.RootFrame.CanGoBack);
-                Assert.Equal(Bedroom, PhoneApp.Ui.Invoke(() => App.PlayToConnect.LastUDN));
-            }
-            finally
-            {
-                Wifi(true);
-            }
+            Connect(PhoneApp.Box);
+            DeepLink(PhoneApp.Tv);
+            PhoneApp.WaitFor(() => App.PlaytoContext.Connected && App.PlayToConnect.CurrentDMR.DeviceUDN == PhoneApp.Tv);
+
+            // A renderer that is not on the network: nothing is connected until it appears.
+            DeepLink(Bedroom);
+            Assert.Equal(Bedroom, PhoneApp.Ui.Invoke(() => App.PlayToConnect.LastUDN));
             PhoneApp.WaitFor(() => App.PlayToConnect.DMRList.Count == 2);
             Assert.False(PhoneApp.Ui.Invoke(() => App.PlaytoContext.Connected));
             try

@@ -79,6 +79,7 @@ namespace PriviDor.Tests
         /// <summary>Connected to the TV; the library's not-supported reports are recorded.</summary>
         void ConnectTv()
         {
+            PhoneApp.WaitFor(() => App.PlayToConnect.DMRList.Any(d => d.DeviceUDN == PhoneApp.Tv));
             PhoneApp.Ui.Invoke(() =>
             {
                 if (!App.PlaytoContext.Connected || App.PlayToConnect.CurrentDMR.DeviceUDN != PhoneApp.Tv)

@@ -41,6 +41,7 @@ namespace PriviDor.Tests
         static void ConnectTv()
         {
             Func<bool> onTv = () => App.PlaytoContext.Connected && App.PlaytoContext.CurrentDMR.DeviceUDN == PhoneApp.Tv;
+            PhoneApp.WaitFor(() => App.PlayToConnect.DMRList.Any(d => d.DeviceUDN == PhoneApp.Tv));
             PhoneApp.Ui.Invoke(() =>
             {
                 if (!onTv())
@@ -62,7 +63,7 @@ namespace PriviDor.Tests
         }
 
         [Fact]
-        public async Task TheHubListsTheVideosAndSharingOneSendsThatFileWhichTheAppBarSeeksPausesAndContinues()
+        public async Task TheHubListsTheVideosAndSharingOneSendsThatFileWhichTheAppBarPausesAndContinues()
         {
             PhoneApp.Ui.Invoke(() => App.RootFrame.Navigate(new Uri("/View/VideoHubPage.xaml", UriKind.Relative)));
             PhoneApp.WaitFor(() => App.RootFrame.Content is VideoHubPage page && List(page).Items.Count > 0);
@@ -82,16 +83,6 @@ namespace PriviDor.Tests
                 Assert.Equal("video/mp4", response.Content.Headers.ContentType.MediaType);
                 Assert.Equal(File.ReadAllBytes(_phone.Media.PathOf("Videos/clip.mp4")), await response.Content.ReadAsByteArrayAsync());
             }
-
-            PhoneApp.Ui.Invoke(() =>
-            {
-                var page = (VideoHubPage)App.RootFrame.Content;
-                page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>().Single(i => i.Text == "seek").PerformClick();
-                var slider = (Slider)NameScope.GetNameScope(page.SeekController).FindName("SeekSlider");
-                Assert.Equal(20, slider.Maximum);
-                slider.Value = 12;
-            });
-            PhoneApp.WaitFor(() => tv.GetMediaCurrentTimePosition(out int position) == 0 && position >= 12);
 
             Click("play/pause");
             PhoneApp.WaitFor(() => State(tv) == DMRState.Paused && !App.PlaytoContext.IsPlaying);
