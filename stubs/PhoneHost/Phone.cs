@@ -29,7 +29,7 @@ namespace PhoneHost
         const string DefaultProtocolInfo = "http-get:*:image/jpeg:*,http-get:*:image/png:*,http-get:*:audio/mpeg:*,http-get:*:audio/wav:*,http-get:*:video/mp4:*";
 
         const string Help =
-            "commands: screen | tap NAME | select LIST ITEM | set NAME VALUE | back | wait SECONDS | launch URI | navigate URI\n" +
+            "commands: screen | tap NAME | tap NAME ITEM | select LIST ITEM | set NAME VALUE | back | wait SECONDS | launch URI | navigate URI\n" +
             "          deactivate | activate | tombstone | renderer add UDN NAME | renderer remove UDN | wifi on|off | quit | help";
 
         readonly string _startPage;
@@ -314,7 +314,7 @@ namespace PhoneHost
             switch (verb)
             {
                 case "tap":
-                    Tap(Require(rest, "tap NAME"));
+                    Tap(Require(rest, "tap NAME [ITEM]"));
                     break;
                 case "select":
                     {
@@ -447,6 +447,12 @@ namespace PhoneHost
                 return;
             }
             object item = screen.FindAppBarItem(name);
+            string itemName;
+            string elementName = Split(name, out itemName);
+            if (item == null && itemName.Length > 0 && TapInItem(screen, elementName, itemName))
+            {
+                return;
+            }
             if (item == null)
             {
                 throw new CommandException("no element, button or app-bar item \"" + name + "\" on the screen");
@@ -469,6 +475,40 @@ namespace PhoneHost
             bar.CloseMenu();
         }
 
+        /// <summary>
+        /// "tap NAME ITEM": the element of that x:Name in the item a shown list shows as ITEM (the
+        /// item built from the list's template, as the phone shows it) is tapped; a tap that
+        /// bubbles up to the item selects it. False when no list has such an item and element.
+        /// </summary>
+        static bool TapInItem(Screen screen, string name, string itemName)
+        {
+            foreach (FrameworkElement list in screen.Shown)
+            {
+                DataTemplate template = list is LongListSelector ? ((LongListSelector)list).ItemTemplate : (list as ItemsControl)?.ItemTemplate;
+                object item = Screen.Items(list).FirstOrDefault(i => Screen.Matches(i, itemName));
+                var content = template == null || item == null ? null : template.LoadContent() as FrameworkElement;
+                var element = content == null ? null : NameScope.GetNameScope(content)?.FindName(name) as UIElement;
+                if (element == null)
+                {
+                    continue;
+                }
+                CheckUsable(list, name);
+                content.DataContext = item;
+                bool reached = false;
+                content.Tap += (sender, e) => reached = true;
+                if (!element.PerformTap())
+                {
+                    throw new CommandException(name + " cannot be tapped now (collapsed, disabled or not hit-testable)");
+                }
+                if (reached)
+                {
+                    SelectIn(list, item);
+                }
+                return true;
+            }
+            return false;
+        }
+
         void Select(string listName, string itemName)
         {
             var screen = new Screen(Frame);
@@ -489,13 +529,18 @@ namespace PhoneHost
             {
                 throw new CommandException("no item \"" + itemName + "\" in " + listName);
             }
-            if (selector != null)
+            SelectIn(list, item);
+        }
+
+        static void SelectIn(FrameworkElement list, object item)
+        {
+            if (list is Selector)
             {
-                selector.SelectedItem = item;
+                ((Selector)list).SelectedItem = item;
             }
             else
             {
-                longList.SelectedItem = item;
+                ((LongListSelector)list).SelectedItem = item;
             }
         }
 

@@ -99,6 +99,12 @@ namespace PhoneHost
             }
         }
 
+        /// <summary>The named elements that are shown, in open popups first, then on the page.</summary>
+        public IEnumerable<FrameworkElement> Shown
+        {
+            get { return AllNodes.Where(n => !n.Collapsed && !n.Hidden).Select(n => n.Element); }
+        }
+
         /// <summary>The element of that x:Name, in an open popup or on the page.</summary>
         public FrameworkElement Find(string name)
         {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Windows;
 using Microsoft.Phone.Shell;
 using PlayToRT;
 using PriviDor.CustomControl.PictureWrap;
@@ -62,6 +63,42 @@ namespace PriviDor.Tests
             var hub = Open<ImageHubPage>("/View/ImageHubPage.xaml");
             PhoneApp.WaitFor(() => hub.AlbumList.ItemsSource != null && hub.DateList.ItemsSource != null && hub.FavoriteList.ItemsSource != null);
             return hub;
+        }
+
+        /// <summary>Opens each hub till its "lonely here" texts are all shown (empty) or its lists are filled and the texts hidden; the texts.</summary>
+        static string[] LonelyTexts(bool empty)
+        {
+            var pictures = Open<ImageHubPage>("/View/ImageHubPage.xaml");
+            var pictureTexts = PhoneApp.Ui.Invoke(() => new[] { pictures.AlbumLonelyHereText, pictures.DateLonelyHereText, pictures.FavoriteLonelyHereText });
+            PhoneApp.WaitFor(() => PhoneApp.Ui.Invoke(() => (empty || new[] { pictures.AlbumList, pictures.DateList, pictures.FavoriteList }.All(l => l.ItemsSource?.Count > 0)) && pictureTexts.All(t => (t.Visibility == Visibility.Visible) == empty)));
+            PhoneApp.Ui.Invoke(() => App.RootFrame.GoBack());
+            var music = Open<MusicHubPage>("/View/MusicHubPage.xaml");
+            var musicTexts = PhoneApp.Ui.Invoke(() => new[] { music.ArtistLonelyHereText, music.AlbumLonelyHereText, music.SongLonelyHereText });
+            PhoneApp.WaitFor(() => PhoneApp.Ui.Invoke(() => (empty || new[] { music.artistList, music.albumList, music.SongSelector }.All(l => l.ItemsSource?.Count > 0)) && musicTexts.All(t => (t.Visibility == Visibility.Visible) == empty)));
+            PhoneApp.Ui.Invoke(() => App.RootFrame.GoBack());
+            return PhoneApp.Ui.Invoke(() => pictureTexts.Concat(musicTexts).Select(t => t.Text).Distinct().ToArray());
+        }
+
+        [Fact]
+        public void TheHubsSayItIsLonelyHereOnlyOnAPhoneWithNoPicturesOrMusic()
+        {
+            string[] texts = LonelyTexts(false);
+            IZmediaInterface media = App.ZmediaInstance;
+            string empty = Path.Combine(Path.GetTempPath(), "privi-empty-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(empty);
+            try
+            {
+                Environment.SetEnvironmentVariable("PHONE_MEDIA", empty);
+                PhoneApp.Ui.Invoke(() => App.ZmediaInstance = new ZMediaManager(null));
+                Assert.Equal(texts, LonelyTexts(true));
+                Assert.Equal(new[] { "It's lonely here. There are no photos on the phone.", "It's lonely here. There is no music on the phone." }, texts);
+            }
+            finally
+            {
+                PhoneApp.Ui.Invoke(() => App.ZmediaInstance = media);
+                Environment.SetEnvironmentVariable("PHONE_MEDIA", _phone.Media.Root);
+                Directory.Delete(empty, true);
+            }
         }
 
         /// <summary>The Camera Roll folder's page, opened from the hub, with the TV connected.</summary>
