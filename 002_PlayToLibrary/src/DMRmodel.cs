@@ -276,8 +276,8 @@ namespace PlayToLibrary
             }
             else
             {
+                // A renderer already connected or connecting keeps its state and subscriptions.
                 result = false;
-                ConnectionState = ConnectionStateType.disconnected;
             }
 
             return result;
@@ -548,11 +548,12 @@ namespace PlayToLibrary
         /// <param name="args">Property Changed Event Args</param>
         private void PropertyChangedEventGenerator(DMREvent dmrEvent, PropertyChangedEventArgs args)
         {
-            // Events with null data are dropped. The field is read twice, so a concurrent remove
-            // between the check and the call can leave it null.
-            if (this.DmrEventHandler != null && dmrEvent != null)
+            // Events with null data are dropped. The handler is read once, so a concurrent remove
+            // cannot leave it null between the check and the call.
+            var handler = this.DmrEventHandler;
+            if (handler != null && dmrEvent != null)
             {
-                this.DmrEventHandler(dmrEvent, args);
+                handler(dmrEvent, args);
             }
         }
 
@@ -630,7 +631,9 @@ namespace PlayToLibrary
                     else
                     {
                         // A failed protocol-info read rolls back to disconnected, detaching
-                        // OnComplete and stopping polling.
+                        // OnComplete and the UPnP events and stopping polling.
+                        this._upnpClient.RemoveUpnpEventHandler(this.OnUpnpEvent);
+                        this._upnpClient.UnSubscribeUpnpEvent();
                         this.Clear();
                         this.PropertyChangedEventGenerator(new DMREvent(this.DeviceUDN, this.Name, "DMRConnectionError"), new PropertyChangedEventArgs("DMRConnectionError"));
                     }
@@ -659,8 +662,11 @@ namespace PlayToLibrary
                     if (e.Code == ErrOk)
                     {
                         string source = command.GetData() as string;
-                        // The Uri constructor throws on a null or relative source string.
-                        this.CurrentMediaUri = new Uri(source);
+                        // A renderer with no current media reports an empty URI, which is not kept.
+                        if (!string.IsNullOrEmpty(source))
+                        {
+                            this.CurrentMediaUri = new Uri(source);
+                        }
                     }
 
                     break;

@@ -278,9 +278,12 @@ namespace PlayToLibrary
             get
             {
                 ObservableCollection<IDMR> listcopy = new ObservableCollection<IDMR>();
-                foreach (var device in _dmrList)
+                lock (_lock)
                 {
-                    listcopy.Add(device);
+                    foreach (var device in _dmrList)
+                    {
+                        listcopy.Add(device);
+                    }
                 }
 
                 return listcopy;
@@ -308,6 +311,7 @@ namespace PlayToLibrary
                     {
                         (_dmrList[0] as DMRmodel).Disconnect(true);
                         (_dmrList[0] as DMRmodel).DMREventHandler -= new DMRmodel.ConnectionEventHandler(onDMREvent);
+                        _currentDMR = false;
                     }
 
                     (dmr as DMRmodel).DMREventHandler += new DMRmodel.ConnectionEventHandler(onDMREvent);

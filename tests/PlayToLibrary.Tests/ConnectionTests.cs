@@ -56,6 +56,23 @@ namespace PlayToLibrary.Tests
         }
 
         [Fact]
+        public void AConnectThatIsRefusedKeepsTheRenderersStateAndLeavesNoCurrentRenderer()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Connect(Phone.Tv);
+                var tv = (DMRmodel)phone.Library.CurrentDMR;
+                Assert.False(tv.Connect());
+                Assert.Equal(ConnectionStateType.connected, tv.ConnectionState);
+
+                var box = (DMRmodel)phone.Library.DMRList.Single(d => d.DeviceUDN == Phone.Box);
+                box.Connect();
+                Assert.False(phone.Library.ConnectToDMR(Phone.Box));
+                Assert.Null(phone.Library.CurrentDMR);
+            }
+        }
+
+        [Fact]
         public void AfterDeactivateTheLastRendererIsReconnectedWhenRediscovered()
         {
             using (var phone = new Phone())

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
 using PlayToLibrary.Adapters;
 using PlayToLibrary.DataModel;
 using PlayToLibrary.Interface;
@@ -42,6 +45,73 @@ namespace PlayToLibrary.Tests
 
             Enqueue(loop, DMRCommand.Pause);
             Assert.Equal(new[] { DMRCommand.Pause }, Queue(loop));
+        }
+
+        /// <summary>A wait handle whose first Reset gives another thread half a second to enqueue first.</summary>
+        sealed class LateEnqueue : IWaitHandle
+        {
+            readonly ManualResetEventSlim _event = new ManualResetEventSlim(false);
+            public System.Action BeforeFirstReset;
+            public bool IsSet() { return _event.IsSet; }
+            public void Set() { _event.Set(); }
+            public void Wait() { _event.Wait(); }
+            public void Reset()
+            {
+                var enqueue = Interlocked.Exchange(ref BeforeFirstReset, null);
+                if (enqueue != null)
+                {
+                    Task.Run(enqueue).Wait(500);
+                }
+                _event.Reset();
+            }
+        }
+
+        [Fact]
+        public void ACommandQueuedAsTheLoopGoesIdleIsStillRun()
+        {
+            var signal = new LateEnqueue();
+            var loop = new EventLoop(new TaskFactoryAdapter(), signal);
+            var queued = new ManualResetEventSlim();
+            signal.BeforeFirstReset = () => { Enqueue(loop, DMRCommand.GetTransportInfo); queued.Set(); };
+            loop.Start();
+            try
+            {
+                Assert.True(queued.Wait(5000));
+                Phone.WaitFor(() => loop.ActionQueue.Count == 0, 5);
+            }
+            finally
+            {
+                loop.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnItemsTextIsEscapedInItsDidlAndAnItemThatCannotBeSentIsReported()
+        {
+            string song = Path.GetTempFileName();
+            try
+            {
+                var item = Phone.Item("s1", MediaType.Song, FormatCode.PTP_FORMATCODE_MP3, song);
+                item["Name"] = "Tom & Jerry <Live>";
+                item["Artist"] = "\"The\" Band";
+                item["multiRes"] = false;
+                Metadata.GetMetadata(null, item, "127.0.0.1", "80", out _, out string didl, out _, false);
+                XNamespace dc = "http://purl.org/dc/elements/1.1/";
+                Assert.Equal("Tom & Jerry <Live>", XDocument.Parse(didl).Descendants(dc + "title").Single().Value);
+                Assert.Equal("\"The\" Band", XDocument.Parse(didl).Descendants(dc + "creator").Single().Value);
+
+                var picture = Phone.Item("p1", MediaType.Picture, FormatCode.PTP_FORMATCODE_IMAGE_EXIF, song);
+                picture["Width"] = 4000;
+                picture["imageScaling"] = true;
+                picture["Cloud"] = false;
+                var command = CommandFactory.CreateCommand(DMRCommand.SetTransportUri, null, picture);
+                command.Execute();
+                Assert.NotEqual(0, command.GetLastError());
+            }
+            finally
+            {
+                File.Delete(song);
+            }
         }
 
         [Fact]

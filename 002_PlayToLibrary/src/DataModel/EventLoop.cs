@@ -52,6 +52,12 @@ namespace PlayToLibrary.DataModel
                     command = ActionQueue.First();
                     ActionQueue.Remove(command);
                 }
+                else if (Running)
+                {
+                    // Reset under the lock, so the Set of an Enqueue or Stop that follows the
+                    // empty check is kept and wakes the wait below.
+                    Wait.Reset();
+                }
             }
 
             if (command != null)
@@ -78,9 +84,6 @@ namespace PlayToLibrary.DataModel
             }
             else
             {
-                // Reset before Wait means a Set that arrives between the empty check and Reset is
-                // lost; the next Enqueue wakes the loop instead.
-                Wait.Reset();
                 Wait.Wait();
             }
         }

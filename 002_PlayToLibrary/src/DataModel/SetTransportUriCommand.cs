@@ -169,8 +169,10 @@ namespace PlayToLibrary.DataModel
                         _hResult = _upnpClient.SendMediaToRenderer(mediaUri, mimeType, didl);
                     }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failure is reported through the result code, not as a sent item.
+                _hResult = ex.HResult;
             }
         }
 

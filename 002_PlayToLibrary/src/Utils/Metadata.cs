@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Windows;
 using System.Text.RegularExpressions;
 using PlayToLibrary.Interface;
@@ -152,10 +153,10 @@ namespace PlayToLibrary.Utils
         public static void GetMetadata(IUpnpClient upnpClient, IDictionary<string, object> itemParameters, string ip, string port, out string uri, out string metadata, out string httpHeader, bool fromCloud)
         {
             _upnpClient = upnpClient;
-            // Newlines and tabs are stripped first, so the indenting added through CR disappears
-            // and the DIDL comes out as one line. Only then is every '&' turned into "&amp;",
-            // which also escapes any '&' inside the titles, artists and URIs.
-            metadata = formMetadata(itemParameters, ip, port, out uri, fromCloud).Replace("\n", "").Replace("\t", "").Replace("&", "&amp;");
+            // Newlines and tabs are stripped, so the indenting added through CR disappears and the
+            // DIDL comes out as one line. Titles, artists, ids and URIs are XML-escaped where
+            // formMetadata inserts them.
+            metadata = formMetadata(itemParameters, ip, port, out uri, fromCloud).Replace("\n", "").Replace("\t", "");
             // Cloud items get the literal text "empty" instead of a header built from the item's
             // parameters.
             httpHeader = fromCloud ? "empty" : formHttpHeader(itemParameters).Replace("\n", "").Replace("\t", "");
@@ -321,10 +322,10 @@ namespace PlayToLibrary.Utils
             }
 
             // 1. Common ----------------------------------------------------
-            string metaData = DIDL_OPEN + CR[1] + string.Format(ITEM_OPEN, id);
+            string metaData = DIDL_OPEN + CR[1] + string.Format(ITEM_OPEN, SecurityElement.Escape(id));
             metaData += CR[2] + string.Format(UPNP_CLASS, dicContentDirectory[mediaType]);
-            metaData += CR[2] + string.Format(DC_TITLE, title);
-            metaData += CR[2] + string.Format(DC_DATETIME, dtModified);
+            metaData += CR[2] + string.Format(DC_TITLE, SecurityElement.Escape(title));
+            metaData += CR[2] + string.Format(System.Globalization.CultureInfo.InvariantCulture, DC_DATETIME, dtModified);
 
             // 2. Detailed information about each type media ----------------------------------------------------
             string[] strProfiles = { "" };
@@ -347,10 +348,10 @@ namespace PlayToLibrary.Utils
 
                 case MediaType.Song:
                     dlnaFlags = dicDlnaFlags[mediaType];
-                    metaData += CR[2] + string.Format(DC_CREATOR, (string)itemParameters["Artist"]);
-                    metaData += CR[2] + string.Format(UPNP_ARTIST, (string)itemParameters["Artist"]);
-                    metaData += CR[2] + string.Format(UPNP_ALBUM, (string)itemParameters["Album"]);
-                    metaData += CR[2] + string.Format(UPNP_GENRE, (string)itemParameters["Genre"]); // "genre": "music",
+                    metaData += CR[2] + string.Format(DC_CREATOR, SecurityElement.Escape((string)itemParameters["Artist"]));
+                    metaData += CR[2] + string.Format(UPNP_ARTIST, SecurityElement.Escape((string)itemParameters["Artist"]));
+                    metaData += CR[2] + string.Format(UPNP_ALBUM, SecurityElement.Escape((string)itemParameters["Album"]));
+                    metaData += CR[2] + string.Format(UPNP_GENRE, SecurityElement.Escape((string)itemParameters["Genre"])); // "genre": "music",
 
                     // add albumArtURI -> thumbnail
                     if (itemParameters.ContainsKey("ThumbPath"))     // because of PocketMedia
@@ -360,7 +361,7 @@ namespace PlayToLibrary.Utils
                         {
                             string albumArtUri = string.Format(URI_PARAMETERS, ip, port, "thumbnail.jpg", id);
 
-                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, album) + albumArtUri + UPNP_ALBUM_ART_CLOSE;
+                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, album) + SecurityElement.Escape(albumArtUri) + UPNP_ALBUM_ART_CLOSE;
                         }
                     }
 
@@ -370,7 +371,7 @@ namespace PlayToLibrary.Utils
                         if (!string.IsNullOrEmpty(artwork))
                         {
                             string artUri = string.Format(URI_PARAMETERS, ip, port, "art.jpg", id);
-                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, artwork) + artUri + UPNP_ALBUM_ART_CLOSE;
+                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, artwork) + SecurityElement.Escape(artUri) + UPNP_ALBUM_ART_CLOSE;
                         }
                     }
 
@@ -424,12 +425,12 @@ namespace PlayToLibrary.Utils
                 // The first representation has no suffix, and later ones get ",ProfileID=n". For
                 // example, JPEG with multiRes and six profiles gives suffixes none, 1 … 5.
                 string strIndex = (nMultiRepCnt > 0) ? ",ProfileID=" + nMultiRepCnt : "";
-                metaData += CR[3] + uri + strIndex + CR[2] + RES_CLOSE;
+                metaData += CR[3] + SecurityElement.Escape(uri) + strIndex + CR[2] + RES_CLOSE;
             }
 
             // single representation or  base profile      
             metaData += CR[2] + string.Format(RES_OPEN, strMimeType, "", string.Format(DLNA_ORG_OP, "01"), string.Format(DLNA_ORG_CI, ciFlag), string.Format(DLNA_ORG_FLAGS, dlnaFlags), size, resolution);
-            metaData += CR[3] + uri + ",ProfileID=" + strProfiles.Length + CR[2] + RES_CLOSE;
+            metaData += CR[3] + SecurityElement.Escape(uri) + ",ProfileID=" + strProfiles.Length + CR[2] + RES_CLOSE;
 
             metaData += CR[1] + ITEM_CLOSE + CR[0] + DIDL_CLOSE;
             return metaData;
