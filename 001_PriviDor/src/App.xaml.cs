@@ -234,7 +234,11 @@ namespace PriviDor
             }
             ZmediaInstance.Close();
             PlaytoContext.Deinitialize();
-            PlayToConnect.Close();
+            // As in Closing, Close only follows a successful Initialise.
+            if (SvcExists && !SvcError)
+            {
+                PlayToConnect.Close();
+            }
             PlaytoContext.CheckCache(false, "");
         }
 
@@ -414,11 +418,15 @@ namespace PriviDor
                 {
                     // The URI is decoded first so that an escaped "UDN=" still matches. The device
                     // id is the fixed 41 characters after "UDN=", the length of _UUID_PATTERN: 5
-                    // for "uuid:" plus 36 for the hyphenated id.
+                    // for "uuid:" plus 36 for the hyphenated id. A link without a whole id sets
+                    // none.
                     int startIndex = tempUri.IndexOf(_DEEPLINK) + _DEEPLINK.Length;
-                    string extracted = tempUri.Substring(startIndex, _UUID_PATTERN.Length);
+                    if (tempUri.Contains(_DEEPLINK) && startIndex + _UUID_PATTERN.Length <= tempUri.Length)
+                    {
+                        string extracted = tempUri.Substring(startIndex, _UUID_PATTERN.Length);
 
-                    App.PlayToConnect.LastUDN = extracted;
+                        App.PlayToConnect.LastUDN = extracted;
+                    }
                     // Every protocol launch lands on FirstDecisionPage. The extracted id reaches
                     // the page only through App.PlayToConnect.LastUDN.
                     return new Uri("/View/FirstDecisionPage.xaml", UriKind.Relative);

@@ -76,6 +76,9 @@ namespace PriviDor.Tests
             string id = album.PictureIds.Last();
             PhoneApp.WaitFor(() => App.RootFrame.Content is PictureAlbumPage && Shown(PhoneApp.Tv).EndsWith("ID=" + id));
 
+            // A OneDrive share stored on an earlier deactivation, left by a preserved resume, is not
+            // what the relaunch restores.
+            PhoneApp.Ui.Invoke(() => App.Settings["skyDriveMedia"] = new List<string> { "file.old", "old.jpg", "", "http://127.0.0.1:9/old.jpg", "1", "Picture" });
             // Tombstoned: deactivated with the page stack kept, and the process is gone. The next
             // start is a new App, activated without its instance, on the restored page stack; the
             // phone is back on the Wi-Fi only after that, so the TV is discovered once the page shows.
@@ -165,6 +168,9 @@ namespace PriviDor.Tests
                 UPnpClientRT.RemoveRenderer(Bedroom);
             }
             PhoneApp.WaitFor(() => App.PlayToConnect.DMRList.Count == 2 && !App.PlaytoContext.Connected);
+
+            // A link without a renderer id still opens the app.
+            DeepLink("");
         }
     }
 }

@@ -201,6 +201,16 @@ namespace PriviDor.Tests
                     Assert.InRange(index, 0, list.Count - 1);
                     PhoneApp.WaitFor(() => App.PlaytoContext.IsPlaying && RendererUri() != null && RendererUri().EndsWith("ID=" + list[index]));
                 }
+
+                // A one-song list: next and previous play that song again.
+                var song = PhoneApp.Ui.Invoke(() => (SongObject)album.songList.ItemsSource[1]);
+                PhoneApp.Ui.Invoke(() => App.PlaytoContext.SetMediaItemContext(new List<string> { song.ID.ToString() }, 0, song.FormItemParameters(), "one", "one"));
+                foreach (string text in new[] { "next", "previous" })
+                {
+                    PhoneApp.Ui.Invoke(() => item(text).PerformClick());
+                    Assert.Equal(0, PhoneApp.Ui.Invoke(() => App.PlaytoContext.SharingIndex));
+                    PhoneApp.WaitFor(() => App.PlaytoContext.IsPlaying && RendererUri() != null && RendererUri().EndsWith("ID=" + song.ID));
+                }
             }
             finally
             {

@@ -190,6 +190,27 @@ namespace PriviDor.Tests
         }
 
         [Fact]
+        public void ADownloadThatFailsIsReportedAndTheNextRequestDownloadsItAgain()
+        {
+            Start();
+            SkyDrivePage holiday = Select(OpenRoot(), "Holiday");
+            var sea = (SkyDriveMediaObject)PhoneApp.Ui.Invoke(() => Item(holiday, "sea.jpg"));
+            string file = Path.Combine(_drive, "Holiday/sea.jpg");
+            byte[] bytes = File.ReadAllBytes(file);
+            File.Delete(file);
+            File.Delete(Path.Combine(Environment.GetEnvironmentVariable("PHONE_LOCAL"), sea.ID_S + ".jpg"));
+            PhoneApp.Ui.Invoke(() => App.Skydrive.DownloadAsync(sea, false));
+            PhoneApp.WaitFor(() => { lock (_downloads) return _downloads.Contains(DownloadStatus.FAILED); });
+            PhoneApp.WaitFor(() => VisualTreeHelper.GetOpenPopups().Any());
+            PhoneApp.Ui.Invoke(() => ((Button)((ErrorPopup)VisualTreeHelper.GetOpenPopups().Single().Child).FindName("Button1")).PerformTap());
+            PhoneApp.WaitFor(() => !VisualTreeHelper.GetOpenPopups().Any());
+
+            File.WriteAllBytes(file, bytes);
+            PhoneApp.Ui.Invoke(() => App.Skydrive.DownloadAsync(sea, false));
+            PhoneApp.WaitFor(() => { lock (_downloads) return _downloads.Contains(DownloadStatus.OK); });
+        }
+
+        [Fact]
         public void WithTheCloudSettingAPictureIsSharedByItsDownloadAddressWithoutADownload()
         {
             Start();

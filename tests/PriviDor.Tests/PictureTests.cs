@@ -202,6 +202,7 @@ namespace PriviDor.Tests
                 Assert.Equal("Camera Roll", page.AlbumTitle.Text);
                 // Sub-folders come first, then the pictures.
                 Assert.Equal(new[] { "Trip", "a.jpg", "b.png" }, Names(((PictureAlbumPageViewModel)page.DataContext).Album.ChildItems));
+                Assert.False(((PictureAlbumPageViewModel)page.DataContext).ShowLonelyHereText);
                 Assert.True(Tile(page, "b.png").thumbnail.PerformTap());
             });
             WaitShown(_phone.Media.PathOf("Pictures/Camera Roll/b.png"));

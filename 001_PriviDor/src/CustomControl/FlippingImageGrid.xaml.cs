@@ -100,7 +100,8 @@ namespace PriviDor.CustomControl
         
         /// <summary>
         /// Picks a random tile to flip, skipping the pick when it equals the previous one so the
-        /// same tile is not restarted mid-flip by back-to-back ticks. With an empty storyboard list
+        /// same tile is not restarted mid-flip by back-to-back ticks; a single tile is always
+        /// picked. With an empty storyboard list
         /// Next(0, 0) returns 0 and the indexer throws, which the catch turns into a message box.
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
@@ -108,7 +109,7 @@ namespace PriviDor.CustomControl
             try
             {
                 int rnd = this.rnd.Next(0, this.storyboardList.Count);
-                if (rnd != lastRnd)
+                if (rnd != lastRnd || this.storyboardList.Count == 1)
 				{
 					this.lastRnd = rnd;
 					this.storyboardList[rnd].Begin();
@@ -258,7 +259,10 @@ namespace PriviDor.CustomControl
                 {
                     if (ml.Pictures.Count > 0)
                     {
-                        bitmapImage.SetSource(ml.Pictures[rnd.Next(0, ml.Pictures.Count)].GetThumbnail());
+                        using (var thumbnail = ml.Pictures[rnd.Next(0, ml.Pictures.Count)].GetThumbnail())
+                        {
+                            bitmapImage.SetSource(thumbnail);
+                        }
                     }
                 }
             }
@@ -317,9 +321,11 @@ namespace PriviDor.CustomControl
             Storyboard flipStoryboard2 = new Storyboard();
             // First half turns the tile edge-on at 90 degrees; the image is swapped while
             // invisible, then the rotation jumps to 270 so the second half continues to 360 and
-            // the tile comes back face-up.
+            // the tile comes back face-up. Each storyboard is stopped when it completes, so its
+            // held end value gives way to the local value set here.
             flipStoryboard.Completed += (sender, e) =>
             {
+                flipStoryboard.Stop();
                 projection.RotationX = 270;
                 img.Source = getImage();
                 flipStoryboard2.Begin();
@@ -327,6 +333,7 @@ namespace PriviDor.CustomControl
             // Resets 360 back to 0 so the next flip starts from the same angle.
             flipStoryboard2.Completed += (sender, e) =>
             {
+                flipStoryboard2.Stop();
                 projection.RotationX = 0;
             };
             

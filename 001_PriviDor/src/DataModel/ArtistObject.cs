@@ -24,7 +24,7 @@ namespace PriviDor.DataModel
         }
 
         /// <summary>
-        /// Hides the base Name so a placeholder GUID is shown as the localized "unknown" text.
+        /// Overrides the base Name so a placeholder GUID is shown as the localized "unknown" text.
         /// </summary>
         public override string Name { 
             get
@@ -34,9 +34,8 @@ namespace PriviDor.DataModel
         }
 
         /// <summary>
-        /// Cached after the first successful read, but when the artist has no songs null is
-        /// returned and the empty cache stays set, so later reads return the empty list instead of
-        /// null. SongIdsList is filled in step with the cache.
+        /// Cached after the first read; an artist with no songs gives an empty list on every read.
+        /// SongIdsList is filled in step with the cache.
         /// </summary>
         public List<SongObject> Songs
         {
@@ -62,7 +61,7 @@ namespace PriviDor.DataModel
 
                     return _songs;
                 }
-                return null;
+                return _songs;
 
             }
             

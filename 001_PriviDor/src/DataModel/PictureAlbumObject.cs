@@ -164,7 +164,7 @@ namespace PriviDor.DataModel
             return ChildItems
                 .Where(childItem => childItem.Type == MediaType.IMAGE_ALBUM)
                 .Select(childItem => ((PictureAlbumObject)childItem).GetThumbnailPath())
-                .FirstOrDefault();
+                .FirstOrDefault(path => path != null);
         }
 
         #endregion

@@ -569,8 +569,9 @@ namespace PriviDor.DataModel
                 return false;
             }
 
-            // handle album shuffle
-            if (Shuffle && SharingType == MediaType.AUDIO)
+            // handle album shuffle; a single track has nothing to pick from, and a random pick
+            // would make the wrap in SkipNext and SkipPrevious repeat without end.
+            if (Shuffle && SharingType == MediaType.AUDIO && _sharingIDQueue.Count > 1)
             {
                 Random rand = new Random();
                 _queueIndex = rand.Next(0, _sharingIDQueue.Count);

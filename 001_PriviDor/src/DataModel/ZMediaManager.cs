@@ -1000,7 +1000,12 @@ namespace PriviDor.DataModel
                                             adapter.ZMediaLibGetItemIntAttribute(songIds[sIndex], ZMediaLibItemIntAttribute.AppMetaData_isHidden, out isHidden);
                                             if (0 == (isHidden & (int)Hidden_flags.FLAG_ITEM_HIDDEN))
                                             {
-                                                pl.SongItems.Add(FetchMediaItem(MediaType.Song, songIds[sIndex]) as SongItem);
+                                                // A song missing from the song cache is left out.
+                                                SongItem song = FetchMediaItem(MediaType.Song, songIds[sIndex]) as SongItem;
+                                                if (song != null)
+                                                {
+                                                    pl.SongItems.Add(song);
+                                                }
                                             }
                                         }
                                     }

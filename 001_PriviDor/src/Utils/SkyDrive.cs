@@ -222,11 +222,10 @@ namespace PriviDor.Utils
             FinishedDownload = null;
 
             string path = string.Empty;
-            // The local name is the ID plus the extension from the last '.'. ID "abc" with name
-            // "pic.jpg" gives "abc.jpg" and a temporary path of "/shared/transfers/abc.jpg". A
-            // name without '.' makes Substring throw here, before the try, after the item has been
-            // queued.
-            string file = media.ID_S + media.Name.Substring(media.Name.LastIndexOf('.'));
+            // The local name is the ID plus the name's extension. ID "abc" with name "pic.jpg"
+            // gives "abc.jpg" and a temporary path of "/shared/transfers/abc.jpg"; a name without
+            // '.' gives "abc".
+            string file = media.ID_S + Path.GetExtension(media.Name);
                         
             string tmp = downloadFolder + file;
             int size = 0;
@@ -283,6 +282,8 @@ namespace PriviDor.Utils
             catch (InvalidOperationException) { /* ignore */ }
             catch (Exception) // error, notify the caller
             {
+                // A failed item leaves the pending queue, so a later request downloads it again.
+                downLoadQ_.Remove(media);
                 if (downloadDone != null)
                     downloadDone(this, new DownloadResult
                     {
@@ -330,7 +331,7 @@ namespace PriviDor.Utils
                         // item. On the last item it wraps to 0: with 3 items, a match at index 2
                         // gives i = 3, which becomes 0.
                         i = i == mediaQ_.Q.Count ? 0 : i;
-                        var next = mediaQ_.Q[i].ID_S + ".jpg";
+                        var next = mediaQ_.Q[i].ID_S + Path.GetExtension(mediaQ_.Q[i].Name);
 
                         if (!iso.FileExists(next))
                         {

@@ -34,13 +34,14 @@ namespace PriviDor.View
         protected override async void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+            // Attached before the await, so leaving the page before the view model is ready still
+            // detaches them.
+            VolumeControl.VolumeChanged += VolumeControl_VolumeChanged;
+            SeekController.MediaPositionChanged += SeekController_MediaPositionChanged;
 
             // The view model is awaited before the shared item is focused, because
             // FocusOnSharedItem looks songs up in vm.SongIds and the song groups.
             await vm.Initialize();
-
-            VolumeControl.VolumeChanged += VolumeControl_VolumeChanged;
-            SeekController.MediaPositionChanged += SeekController_MediaPositionChanged;
 
             string focus;
             // focusOnShared=1 is the query that songSelected stores as the return URL, so coming

@@ -149,11 +149,14 @@ namespace PriviDor.View
             {
                 try
                 {
-                    // The same offset as SharingIndexWithAlbums. The scrollToItem argument is not
-                    // used here; the grid always scrolls.
+                    // The same offset as SharingIndexWithAlbums. The grid scrolls only when
+                    // scrollToItem is set.
                     vm.SelectedItem = vm.Album.ChildItems[PlayContext.SharingIndex + vm.Album.NumberOfAlbums];
                     vm.SelectedItem.Selected = true;
-                    scroller.SetPosition(vm.SelectedItem.Y, true);
+                    if (scrollToItem)
+                    {
+                        scroller.SetPosition(vm.SelectedItem.Y, true);
+                    }
                 }
                 catch (Exception) { }
             }

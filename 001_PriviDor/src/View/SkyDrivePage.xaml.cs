@@ -350,7 +350,7 @@ namespace PriviDor.View
                         i = i + 1;
                     }
                     // ignore in case if missing
-                    if (i == 0 && vm.CurrentAlbum.ChildItems[0].Container)
+                    if (i == vm.CurrentAlbum.ChildItems.Count || (i == 0 && vm.CurrentAlbum.ChildItems[0].Container))
                     {
                         return;
                     }

@@ -21,12 +21,13 @@ namespace PriviDor.ViewModel
             {
                 _imagePath = value;
                 NotifyPropertyChanged("ImagePath");
+                NotifyPropertyChanged("NoContentAvailable");
             }
         }
         public bool NoContentAvailable
         {
-            // True until an image path is set; setting ImagePath raises no change notice for this
-            // property, so bindings do not refresh it.
+            // True until an image path is set; setting ImagePath raises the change notice for this
+            // property too.
             get { return ImagePath == null; }
         }
         #endregion

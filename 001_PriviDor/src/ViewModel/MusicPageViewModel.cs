@@ -36,6 +36,7 @@ namespace PriviDor.ViewModel
             {
                 _playlistLists = value;
                 NotifyPropertyChanged("Playlists");
+                NotifyPropertyChanged("ShowPlaylist");
                 NotifyPropertyChanged("ShowLonelyHerePlayListText");
             }
         }

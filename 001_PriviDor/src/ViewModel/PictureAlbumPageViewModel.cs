@@ -28,9 +28,8 @@ namespace PriviDor.ViewModel
 
         public bool ShowLonelyHereText
         {
-            // Despite its name, this is true only when the album has children, and always false
-            // before Initialize.
-            get { return _initialized && (Album != null && Album.ChildItems != null && Album.ChildItems.Count > 0); }
+            // True only when the album has no children, and always false before Initialize.
+            get { return _initialized && (Album == null || Album.ChildItems == null || Album.ChildItems.Count == 0); }
         }
 
         public PictureAlbumPageViewModel()

@@ -79,10 +79,11 @@ namespace PriviDor.CustomControl.PictureWrap
         public void CalculateItemPositions()
         {
             // Old tiles are always released, even when the new list is empty, so stale items never
-            // stay on screen.
+            // stay on screen, and an empty list leaves no canvas height.
             ClearAllChildren();
             if (PhotoDataContext == null || PhotoDataContext.Count == 0)
             {
+                this.Height = 0;
                 return;
             }
 
