@@ -98,7 +98,7 @@ namespace PlayToRT
                 _clock.Reset();
                 _positionBase = 0;
                 _state = DMRState.Stopped;
-                Print("SetAVTransportURI " + uri + (title.Success ? " title \"" + title.Groups[1].Value + "\"" : ""));
+                Print("SetAVTransportURI " + uri + (title.Success ? " title \"" + System.Net.WebUtility.HtmlDecode(title.Groups[1].Value) + "\"" : ""));
             }
         }
 

@@ -332,7 +332,7 @@ namespace PlayToRT
                         _served[uri.PathAndQuery] = file;
                     }
                 }
-                r.SetUri(mediaUri, WebUtility.HtmlDecode(metaData));
+                r.SetUri(mediaUri, metaData);
                 return 0;
             });
         }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Microsoft.Phone.Shell;
 using PlayToRT;
 using PriviDor.CustomControl;
 using PriviDor.DataModel;
@@ -31,7 +32,8 @@ namespace PriviDor.Tests
         public OneDriveTests(PhoneApp phone)
         {
             Write("Holiday/sea.jpg", File.ReadAllBytes(phone.Media.PathOf("Pictures/Camera Roll/a.jpg")));
-            Directory.CreateDirectory(Path.Combine(_drive, "Holiday/Beach"));
+            Write("Holiday/Beach/one.png", File.ReadAllBytes(phone.Media.PathOf("Pictures/Camera Roll/b.png")));
+            Write("Holiday/Beach/two.png", File.ReadAllBytes(phone.Media.PathOf("Pictures/loose.png")));
             Write("cover.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
             Write("song.mp3", new byte[10]);
             Write("clip.mp4", new byte[10]);
@@ -208,6 +210,21 @@ namespace PriviDor.Tests
             File.WriteAllBytes(file, bytes);
             PhoneApp.Ui.Invoke(() => App.Skydrive.DownloadAsync(sea, false));
             PhoneApp.WaitFor(() => { lock (_downloads) return _downloads.Contains(DownloadStatus.OK); });
+        }
+
+        [Fact]
+        public void ASlideshowOfDownloadedPngPicturesGoesFromOneToTheNext()
+        {
+            Start();
+            ConnectTv();
+            SkyDrivePage beach = Select(Select(OpenRoot(), "Holiday"), "Beach");
+            PhoneApp.Ui.Invoke(() => beach.OneDriveList.SelectedItem = Item(beach, "one.png"));
+            string uri = null;
+            PhoneApp.WaitFor(() => Shown(out uri).Length > 0 && uri.EndsWith("one.png"));
+            PhoneApp.Ui.Invoke(() => beach.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().Single(b => b.Text == "play").PerformClick());
+
+            PhoneApp.WaitFor(() => Shown(out uri).Length > 0 && uri.EndsWith("two.png"));
+            PhoneApp.WaitFor(() => Shown(out uri).Length > 0 && uri.EndsWith("one.png"));
         }
 
         [Fact]
