@@ -97,8 +97,9 @@ namespace PlayToLibrary.Tests
                 item["multiRes"] = false;
                 Metadata.GetMetadata(null, item, "127.0.0.1", "80", out _, out string didl, out _, false);
                 XNamespace dc = "http://purl.org/dc/elements/1.1/";
-                Assert.Equal("Tom & Jerry <Live>", XDocument.Parse(didl).Descendants(dc + "title").Single().Value);
-                Assert.Equal("\"The\" Band", XDocument.Parse(didl).Descendants(dc + "creator").Single().Value);
+                XDocument document = XDocument.Parse(didl);
+                Assert.Equal("Tom & Jerry <Live>", document.Descendants(dc + "title").Single().Value);
+                Assert.Equal("\"The\" Band", document.Descendants(dc + "creator").Single().Value);
 
                 var picture = Phone.Item("p1", MediaType.Picture, FormatCode.PTP_FORMATCODE_IMAGE_EXIF, song);
                 picture["Width"] = 4000;
