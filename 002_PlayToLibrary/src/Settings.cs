@@ -53,7 +53,7 @@ namespace PlayToLibrary
         bool _video;
         string _backgroundDownloadPref = "None";
         bool _scanFolder;
-        bool _alloCellular;
+        bool _allowCellular;
         string _sortOrder = "descending";
         int _lowSpace = 32;
         int _timeDelta = 21;
@@ -142,7 +142,7 @@ namespace PlayToLibrary
                                     _sortOrder = param[1];
                                     break;
                                 case allowCellular:
-                                    _alloCellular = bool.Parse(param[1]);
+                                    _allowCellular = bool.Parse(param[1]);
                                     break;
                                 case lowSpace:
                                     _lowSpace = int.Parse(param[1]);
@@ -186,7 +186,7 @@ namespace PlayToLibrary
             + video + "=" + _video + "\n"
             + sortOrder + "=" + _sortOrder + "\n"
             + scanFolder + "=" + _scanFolder + "\n"
-            + allowCellular + "=" + _alloCellular + "\n"
+            + allowCellular + "=" + _allowCellular + "\n"
             + backgroundDownloadPref + "=" + _backgroundDownloadPref + "\n"
             + lowSpace + "=" + _lowSpace + "\n"
             + timeDelta + "=" + _timeDelta + "\n"
@@ -238,7 +238,7 @@ namespace PlayToLibrary
         public int TimeDelta { get { return _timeDelta; } set { if (value != _timeDelta) { _timeDelta = value; serialize(); } } }
         public int SlideshowSpeedFast { get { return _slideshowSpeedFast; } set { if (value != _slideshowSpeedFast) { _slideshowSpeedFast = value; serialize(); } } }
         public int SlideshowSpeedInterval { get { return _slideshowSpeedInterval; } set { if (value != _slideshowSpeedInterval) { _slideshowSpeedInterval = value; serialize(); } } }
-        public bool AllowCelllular { get { return _alloCellular; } set { if (value != _alloCellular) { _alloCellular = value; serialize();} } }
+        public bool AllowCellular { get { return _allowCellular; } set { if (value != _allowCellular) { _allowCellular = value; serialize();} } }
 
     }
 }

@@ -187,12 +187,12 @@ namespace PriviDor.ViewModel
         /// </summary>
         public bool ImageScaling
         {
-            get { return _playToConnect.ImageSCaling; }
+            get { return _playToConnect.ImageScaling; }
             set
             {
-                if (value != _playToConnect.ImageSCaling)
+                if (value != _playToConnect.ImageScaling)
                 {
-                    _playToConnect.ImageSCaling = value;
+                    _playToConnect.ImageScaling = value;
                     NotifyPropertyChanged("ImageScaling");
                 }
             }

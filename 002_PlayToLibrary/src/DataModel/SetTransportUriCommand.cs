@@ -127,46 +127,48 @@ namespace PlayToLibrary.DataModel
                             if (success)
                             {
                                 _itemParameters["FilePath"] = scaledFile;
-                                int width1 = 1920;
-                                int height1 = 1080;
-                                success = Metadata.GetJpegDimensions(scaledFile, out width1, out height1);
+                                int scaledWidth = 1920;
+                                int scaledHeight = 1080;
+                                success = Metadata.GetJpegDimensions(scaledFile, out scaledWidth, out scaledHeight);
                                 // If the JPEG dimensions cannot be read, the target box size is
                                 // used instead.
-                                _itemParameters["Width"] = success ? (uint)width1 : targetWidth;
-                                _itemParameters["Height"] = success ? (uint)height1 : targetHeight;
+                                _itemParameters["Width"] = success ? (uint)scaledWidth : targetWidth;
+                                _itemParameters["Height"] = success ? (uint)scaledHeight : targetHeight;
                                 _itemParameters["FileSize"] = fileSize;
                             }
                         }
                     }
 
-                    string didl;
+                    string port;
+                    string ip;
                     string mediaUri;
-                    string mimeType;
-                    // For cloud items the "DownloadUri" value goes into the mimeType argument and
-                    // "0" goes into didl, and both are passed to GetMetadata.
+                    string metadata;
+                    string httpHeader;
+                    // For cloud items the "DownloadUri" value goes into the ip argument and "0"
+                    // goes into port, and both are passed to GetMetadata.
                     bool isCloudContent = (bool)_itemParameters["Cloud"];
                     if (isCloudContent == false)
                     {
                         // Media is NOT remote, get Http server address.
-                        _hResult = _upnpClient.GetConfig(out didl, out mimeType);
+                        _hResult = _upnpClient.GetConfig(out port, out ip);
                     }
                     else
                     {
                         // Remote, no need to save file. 
-                        didl = "0";
-                        mimeType = _itemParameters["DownloadUri"] as string;
+                        port = "0";
+                        ip = _itemParameters["DownloadUri"] as string;
                     }
 
                     // Do not proceeed if Http server address is not found.
                     if (_hResult == 0)
                     {
                         // Get media URI & metadata from device. 
-                        Metadata.GetMetadata(_upnpClient, _itemParameters, mimeType, didl, out mediaUri, out mimeType, out didl, isCloudContent);
+                        Metadata.GetMetadata(_upnpClient, _itemParameters, ip, port, out mediaUri, out metadata, out httpHeader, isCloudContent);
                         // The item parameters are updated so that callers reading GetData see the
                         // link that was actually sent.
                         _itemParameters["MediaUri"] = mediaUri; // The URI might have changed if the upnp client moved/renamed the file.
                         // Send media URI to DMR.
-                        _hResult = _upnpClient.SendMediaToRenderer(mediaUri, mimeType, didl);
+                        _hResult = _upnpClient.SendMediaToRenderer(mediaUri, metadata, httpHeader);
                     }
             }
             catch (Exception ex)

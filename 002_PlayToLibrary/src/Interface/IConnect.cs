@@ -82,7 +82,7 @@ namespace PlayToLibrary.Interface
         /// <summary>
         /// Gets or sets image scaling
         /// </summary>
-        bool ImageSCaling { get; set; }
+        bool ImageScaling { get; set; }
 
         /// <summary>
         /// Gets or sets multiple resolution

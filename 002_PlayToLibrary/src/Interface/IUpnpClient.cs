@@ -8,7 +8,7 @@ namespace PlayToLibrary.Interface
     /// <summary>
     /// Raised when a device appears or leaves, with its UDN and friendly name.
     /// </summary>
-    public delegate void OnDeviceEvent(DeviceEventType type, string und, string name);
+    public delegate void OnDeviceEvent(DeviceEventType type, string udn, string name);
     /// <summary>
     /// Reports wifi on or off, and losing wifi ends contact with every renderer.
     /// </summary>

@@ -13,7 +13,7 @@ namespace PlayToLibrary.Utils
         /// </summary>
         [ConditionalAttribute("DEBUG")]
         [System.Security.SecuritySafeCritical]
-        public static void Logss(string str)
+        public static void Write(string str)
         {
             string time;
             int tid;
