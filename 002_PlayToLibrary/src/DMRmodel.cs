@@ -364,14 +364,14 @@ namespace PlayToLibrary
                 // Stop is skipped only when a picture follows a picture. This lets consecutive
                 // images replace each other without a stop, while any song or video, or a switch
                 // from another type to a picture, is preceded by Stop.
-                if (((MediaType)itemParameters["Type"] != MediaType.Picture) ||
-                (((MediaType)itemParameters["Type"] == MediaType.Picture) && this._setAVTransportUriParameter != null && this._setAVTransportUriParameter.ContainsKey("Type") && (MediaType)this._setAVTransportUriParameter["Type"] != MediaType.Picture))
+                if ((type != MediaType.Picture) ||
+                ((type == MediaType.Picture) && this._setAVTransportUriParameter != null && this._setAVTransportUriParameter.ContainsKey("Type") && (MediaType)this._setAVTransportUriParameter["Type"] != MediaType.Picture))
                 {
                     this._dmrActionLoop.Enqueue(CommandFactory.CreateCommand(DMRCommand.Stop, this._upnpClient));
                 }
 
                 itemParameters["multiRes"] = this._settings.MultipleRes;
-                if ((MediaType)itemParameters["Type"] == MediaType.Picture)
+                if (type == MediaType.Picture)
                 {
                     itemParameters["imageScaling"] = this._settings.ImageScaling;
                     itemParameters["4KHD"] = this._settings.TVResolution;
@@ -383,7 +383,7 @@ namespace PlayToLibrary
                 // whose path contains "mp4". Play is then sent outside the action loop after a
                 // fixed 3000 ms delay, so it does not wait for SetTransportUri to complete and is
                 // not cleared by ClearCommands.
-                var xbox360ChangeStatus = this.Name == "Xbox 360" && (MediaType)itemParameters["Type"] == MediaType.Video && ((string)itemParameters["FilePath"]).Contains("mp4");
+                var xbox360ChangeStatus = this.Name == "Xbox 360" && type == MediaType.Video && ((string)itemParameters["FilePath"]).Contains("mp4");
                 if (!xbox360ChangeStatus)
                 {
                     // for Xbox360. MUST Stop, SetAVTransportURI, change the status to STOP, then Play
@@ -693,7 +693,6 @@ namespace PlayToLibrary
                 case DMRCommand.GetVolume:
                     if (e.Code == ErrOk)
                     {
-                        var volumeData = command.GetData();
                         this.Volume = (int)command.GetData();
                     }
 
@@ -850,10 +849,10 @@ namespace PlayToLibrary
                 }
 
                 string ipAddr;
-                string localIP;
+                string port;
                 // The renderer's reported media host must equal the address GetConfig returns. A
                 // failed GetConfig call counts as not connected.
-                if (_upnpClient.GetConfig(out localIP, out ipAddr) == ErrOk && ipAddr == this.CurrentMediaUri.Host)
+                if (_upnpClient.GetConfig(out port, out ipAddr) == ErrOk && ipAddr == this.CurrentMediaUri.Host)
                 {
                     return true;
                 }
@@ -872,8 +871,8 @@ namespace PlayToLibrary
             bool result = false;
             // Width and Height are expected to be boxed uint. A missing key gives 0, and a boxed
             // int would throw here.
-            uint resourceWidth = (uint)(itemParameters.ContainsKey("Width") ? (int)(uint)itemParameters["Width"] : 0);
-            uint resourceHeight = (uint)(itemParameters.ContainsKey("Height") ? (int)(uint)itemParameters["Height"] : 0);
+            uint resourceWidth = itemParameters.ContainsKey("Width") ? (uint)itemParameters["Width"] : 0;
+            uint resourceHeight = itemParameters.ContainsKey("Height") ? (uint)itemParameters["Height"] : 0;
 
             string dlnaProfile;
             string dlnaMimeString;

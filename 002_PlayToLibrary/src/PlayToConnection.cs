@@ -37,7 +37,7 @@ namespace PlayToLibrary
         /// True only while _dmrList[0] is the connected renderer. CurrentDMR and the removal paths
         /// depend on this flag.
         /// </summary>
-        private bool _currentDMR = false;
+        private bool _hasCurrentDMR = false;
         private Settings _settings;
         private string _installPath; // Windows 8
         private string _isoPath;     // Windows Phone
@@ -140,12 +140,12 @@ namespace PlayToLibrary
 
         public bool AllowCellular
         {
-            get { return _settings.AllowCelllular; }
+            get { return _settings.AllowCellular; }
             set
             {
-                if (value != _settings.AllowCelllular)
+                if (value != _settings.AllowCellular)
                 {
-                    _settings.AllowCelllular = value;
+                    _settings.AllowCellular = value;
                 }
             }
         }
@@ -173,7 +173,7 @@ namespace PlayToLibrary
             }
         }
 
-        public bool ImageSCaling
+        public bool ImageScaling
         {
             get { return _settings.ImageScaling; }
             set
@@ -268,7 +268,7 @@ namespace PlayToLibrary
         public IDMR CurrentDMR
         {
             // Returns null when nothing is connected, even if the list holds renderers.
-            get { return _currentDMR == true ? _dmrList[0] as IDMR : null; }
+            get { return _hasCurrentDMR == true ? _dmrList[0] : null; }
         }
 
         public ObservableCollection<IDMR> DMRList
@@ -307,11 +307,11 @@ namespace PlayToLibrary
                 IDMR dmr = _dmrList.Where(x => x.DeviceUDN == udn).SingleOrDefault();
                 if (dmr != null)
                 {
-                    if (_currentDMR)
+                    if (_hasCurrentDMR)
                     {
                         (_dmrList[0] as DMRmodel).Disconnect(true);
                         (_dmrList[0] as DMRmodel).DMREventHandler -= new DMRmodel.ConnectionEventHandler(onDMREvent);
-                        _currentDMR = false;
+                        _hasCurrentDMR = false;
                     }
 
                     (dmr as DMRmodel).DMREventHandler += new DMRmodel.ConnectionEventHandler(onDMREvent);
@@ -326,7 +326,7 @@ namespace PlayToLibrary
                             // removal checks find it.
                             _dmrList.Remove(dmr);
                             _dmrList.Insert(0, dmr);
-                            _currentDMR = true;
+                            _hasCurrentDMR = true;
 
                         }
                         // Remove and Insert already raise the collection event; this raises it
@@ -386,8 +386,7 @@ namespace PlayToLibrary
         {
             string info = _upnpClient.GetDllInfo();
             // Each semicolon-separated entry becomes one element of the result.
-            string[] versions = info.Split(';');
-            return versions;
+            return info.Split(';');
 
         }
         public bool IsDLNASVCPluginAvailable()
@@ -438,7 +437,7 @@ namespace PlayToLibrary
                             // first. Clearing LastUDN afterwards makes this happen only once per
                             // recovery.
                             int lastIndex = udnArray.IndexOf(LastUDN);
-                            string replacedfriendlyName = friendlyNameArray[lastIndex];
+                            string lastFriendlyName = friendlyNameArray[lastIndex];
                             udnArray.RemoveAt(lastIndex);
                             friendlyNameArray.RemoveAt(lastIndex);
 
@@ -448,7 +447,7 @@ namespace PlayToLibrary
                                 // by UDN; one listed already (announced again) is not added twice.
                                 if (_dmrList.Where(x => x.DeviceUDN == LastUDN).SingleOrDefault() == null)
                                 {
-                                    _dmrList.Add(CreateDMRObject(_upnpClient, LastUDN, replacedfriendlyName));
+                                    _dmrList.Add(CreateDMRObject(_upnpClient, LastUDN, lastFriendlyName));
                                 }
                             }
                             ConnectToDMR(LastUDN);
@@ -484,7 +483,7 @@ namespace PlayToLibrary
                             {
                                 // Checked under the lock before removal, because index 0 changes
                                 // once the renderer is removed.
-                                wasCurrentDMR = (_currentDMR == true && dmrToBeRemoved == _dmrList[0]);
+                                wasCurrentDMR = (_hasCurrentDMR == true && dmrToBeRemoved == _dmrList[0]);
                                 _dmrList.Remove(dmrToBeRemoved);
                             }
                         }
@@ -494,7 +493,7 @@ namespace PlayToLibrary
                             if (wasCurrentDMR == true)
                             {
                                 (dmrToBeRemoved as DMRmodel).DMREventHandler -= new DMRmodel.ConnectionEventHandler(onDMREvent);
-                                _currentDMR = false;
+                                _hasCurrentDMR = false;
                             }
                         }
                     }
@@ -574,7 +573,7 @@ namespace PlayToLibrary
                     lock (_lock)
                     {
                         dmr = _dmrList[0] as DMRmodel;
-                        _currentDMR = false;
+                        _hasCurrentDMR = false;
                         _dmrList.Remove(dmr);
                     }
                     dmr.Destroy(false);
@@ -587,7 +586,7 @@ namespace PlayToLibrary
                     {
                         // After a connection error on the current renderer, this class stops
                         // listening to it but keeps it in the list.
-                        if (_dmrList.Count != 0 && _currentDMR == true && eventData.DeviceUdn == (_dmrList[0] as DMRmodel).DeviceUDN)
+                        if (_dmrList.Count != 0 && _hasCurrentDMR == true && eventData.DeviceUdn == _dmrList[0].DeviceUDN)
                         {
                             if (args.PropertyName == "DMRConnectionError")
                             {
@@ -622,8 +621,7 @@ namespace PlayToLibrary
 
             _upnpClient.AddDeviceDiscoveryHandler(OnDeviceDiscoveryHandler);
             _upnpClient.AddWifiEventHandler(OnWifiEvent);
-            bool result = (_upnpClient.RegisterUpnpConfigChangeAndDeviceDiscovery() == 0);
-            return result;
+            return _upnpClient.RegisterUpnpConfigChangeAndDeviceDiscovery() == 0;
 
         }
 
@@ -632,8 +630,7 @@ namespace PlayToLibrary
 
             _upnpClient.RemoveDeviceDiscoveryHandler(OnDeviceDiscoveryHandler);
             _upnpClient.RemoveWifiEventHandler(OnWifiEvent);
-            bool result = (_upnpClient.UnRegisterDeviceDiscoveryAndUpnpConfigChange() == 0);
-            return result;
+            return _upnpClient.UnRegisterDeviceDiscoveryAndUpnpConfigChange() == 0;
         }
 
         /// <summary>
@@ -673,9 +670,9 @@ namespace PlayToLibrary
 
             _dmrList.Clear();
 
-            if (_currentDMR)
+            if (_hasCurrentDMR)
             {
-                _currentDMR = false;
+                _hasCurrentDMR = false;
             }
 
             if (_dmrActionQueue != null)

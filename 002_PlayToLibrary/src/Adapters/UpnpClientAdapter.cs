@@ -44,8 +44,7 @@ namespace PlayToLibrary.Adapters
 
             // Handlers are detached first so no events reach listeners while the native side shuts
             // down.
-            int error = clientRT.UnRegisterDeviceDiscoveryAndUpnpConfigChange();
-            return error;
+            return clientRT.UnRegisterDeviceDiscoveryAndUpnpConfigChange();
         }
 
         [SecuritySafeCritical]
@@ -65,8 +64,7 @@ namespace PlayToLibrary.Adapters
         {
             // Detaching works because delegates to the same method and instance compare equal.
             clientRT.UpnpEvent -= new UpnpEventHandler(clientRT_UpnpEvent);
-            int error = clientRT.UnSubscribeUpnpEvent();
-            return error;
+            return clientRT.UnSubscribeUpnpEvent();
         }
 
         [SecuritySafeCritical]

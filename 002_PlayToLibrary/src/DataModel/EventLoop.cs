@@ -72,8 +72,7 @@ namespace PlayToLibrary.DataModel
 
                     if (CommandCompletedEvent != null)
                     {
-                        var code = new CommandCompleteArgs { Code = command.GetLastError() };
-                        CommandCompletedEvent(command, code);
+                        CommandCompletedEvent(command, new CommandCompleteArgs { Code = command.GetLastError() });
                     }
                 }
                 catch (Exception ex)
@@ -136,9 +135,9 @@ namespace PlayToLibrary.DataModel
                     {
                         // A command type already waiting is not queued twice; the call still
                         // reports success.
-                        foreach (var actions in ActionQueue)
+                        foreach (var queued in ActionQueue)
                         {
-                            if (actions.GetCommandType() == action.GetCommandType()) return true;
+                            if (queued.GetCommandType() == action.GetCommandType()) return true;
                         }
                         var insertedBeforeLast = true;
                         switch (action.GetCommandType())

@@ -356,22 +356,22 @@ namespace PlayToLibrary.Utils
                     // add albumArtURI -> thumbnail
                     if (itemParameters.ContainsKey("ThumbPath"))     // because of PocketMedia
                     {
-                        string album = getCoverImageProfile((string)itemParameters["ThumbPath"]);
-                        if (!string.IsNullOrEmpty(album))
+                        string thumbnailProfile = getCoverImageProfile((string)itemParameters["ThumbPath"]);
+                        if (!string.IsNullOrEmpty(thumbnailProfile))
                         {
                             string albumArtUri = string.Format(URI_PARAMETERS, ip, port, "thumbnail.jpg", id);
 
-                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, album) + SecurityElement.Escape(albumArtUri) + UPNP_ALBUM_ART_CLOSE;
+                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, thumbnailProfile) + SecurityElement.Escape(albumArtUri) + UPNP_ALBUM_ART_CLOSE;
                         }
                     }
 
                     if (itemParameters.ContainsKey("ArtPath"))     // because of PocketMedia
                     {
-                        string artwork = getCoverImageProfile((string)itemParameters["ArtPath"]);
-                        if (!string.IsNullOrEmpty(artwork))
+                        string artProfile = getCoverImageProfile((string)itemParameters["ArtPath"]);
+                        if (!string.IsNullOrEmpty(artProfile))
                         {
                             string artUri = string.Format(URI_PARAMETERS, ip, port, "art.jpg", id);
-                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, artwork) + SecurityElement.Escape(artUri) + UPNP_ALBUM_ART_CLOSE;
+                            metaData += CR[2] + string.Format(UPNP_ALBUM_ART_OPEN, artProfile) + SecurityElement.Escape(artUri) + UPNP_ALBUM_ART_CLOSE;
                         }
                     }
 
@@ -416,11 +416,11 @@ namespace PlayToLibrary.Utils
                 // A "*" profile produces protocolInfo "http-get:*:mime:*", with no PN, OP, CI or
                 // FLAGS parameters.
                 string strDLNAProfile = (strProfiles[nMultiRepCnt] == "*") ? "*" : string.Format(DLNA_ORG_PN, strProfiles[nMultiRepCnt]);
-                string strDLNA_FLAGS = (strProfiles[nMultiRepCnt] == "*") ? "" : string.Format(DLNA_ORG_OP, "01");
+                string strDLNA_OP = (strProfiles[nMultiRepCnt] == "*") ? "" : string.Format(DLNA_ORG_OP, "01");
                 string strDLNA_CI = (strProfiles[nMultiRepCnt] == "*") ? "" : string.Format(DLNA_ORG_CI, ciFlag.ToString());
-                string strDlna_FAG = (strProfiles[nMultiRepCnt] == "*") ? "" : string.Format(DLNA_ORG_FLAGS, dlnaFlags);
+                string strDLNA_FLAGS = (strProfiles[nMultiRepCnt] == "*") ? "" : string.Format(DLNA_ORG_FLAGS, dlnaFlags);
 
-                metaData += CR[2] + string.Format(RES_OPEN, strMimeType, strDLNAProfile, strDLNA_FLAGS, strDLNA_CI, strDlna_FAG, size, resolution);
+                metaData += CR[2] + string.Format(RES_OPEN, strMimeType, strDLNAProfile, strDLNA_OP, strDLNA_CI, strDLNA_FLAGS, size, resolution);
 
                 // The first representation has no suffix, and later ones get ",ProfileID=n". For
                 // example, JPEG with multiRes and six profiles gives suffixes none, 1 … 5.
@@ -634,10 +634,7 @@ namespace PlayToLibrary.Utils
                 return "";
             }
 
-            FormatCode fileType = FormatCode.PTP_FORMATCODE_IMAGE_EXIF;
-
-            string profileName = getImageProfile(fileType, (uint)width, (uint)height);
-            return profileName;
+            return getImageProfile(FormatCode.PTP_FORMATCODE_IMAGE_EXIF, (uint)width, (uint)height);
         }
 
         /// <summary>
