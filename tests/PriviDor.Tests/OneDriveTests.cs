@@ -58,7 +58,7 @@ namespace PriviDor.Tests
                 App.PlayToConnect.Music = true;
                 App.Skydrive = new SkyDrive();
                 App.PlaytoContext.Initialize(App.PlayToConnect);
-                App.Skydrive.DownloadDone += (s, r) => { lock (_downloads) _downloads.Add(r.Success); };
+                App.Skydrive.DownloadDone += (s, r) => { lock (_downloads) _downloads.Add(r.Status); };
             });
         }
 

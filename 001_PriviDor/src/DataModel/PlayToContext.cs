@@ -186,8 +186,8 @@ namespace PriviDor.DataModel
             {
                 try
                 {
-                    // Success is 0; any other value means the download failed.
-                    if (result == null || result.Success != 0)
+                    // Any status other than OK means the download failed.
+                    if (result == null || result.Status != DownloadStatus.OK)
                     {
                         return;
                     }

@@ -8,7 +8,7 @@ namespace PriviDor.Utils
     /// </summary>
     public class DownloadResult : EventArgs
     {
-        public DownloadStatus Success { get; set; }
+        public DownloadStatus Status { get; set; }
         public string Id { get; set; }
         public string FilePath { get; set; }
         public int Size { get; set; }

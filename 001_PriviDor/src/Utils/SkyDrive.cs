@@ -241,7 +241,7 @@ namespace PriviDor.Utils
                         if (downloadDone != null)
                             downloadDone(this, new DownloadResult
                                 {
-                                    Success = DownloadStatus.PENDING,
+                                    Status = DownloadStatus.PENDING,
                                     FilePath = path,
                                     Size = 0,
                                     Id = media.ID_S,
@@ -271,7 +271,7 @@ namespace PriviDor.Utils
 
                     handleFinishedDownload(new DownloadResult
                         {
-                            Success = DownloadStatus.OK,
+                            Status = DownloadStatus.OK,
                             FilePath = path,
                             FromUser = fromUI,
                             Id = media.ID_S,
@@ -287,7 +287,7 @@ namespace PriviDor.Utils
                 if (downloadDone != null)
                     downloadDone(this, new DownloadResult
                     {
-                        Success = DownloadStatus.FAILED,
+                        Status = DownloadStatus.FAILED,
                         FromUser = fromUI,
                         Id = media.ID_S,
                         Size = 0,

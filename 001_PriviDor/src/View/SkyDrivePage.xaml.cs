@@ -274,17 +274,17 @@ namespace PriviDor.View
             {
                 try
                 {
-                    if (result == null || result.Success == DownloadStatus.FAILED)
+                    if (result == null || result.Status == DownloadStatus.FAILED)
                     {
                         CustomControl.ErrorPopup.Show(AppResources.NLPlayToRemoteCantConnectDialogTitleText, AppResources.NLPlayToSkydriveUnableToConnectText, AppResources.NLPlayToCloseButtonText);
                     }
                     else if (result.FromUser && vm.SelectedItem != null && vm.SelectedItem.ID_S == result.Id)
                     {
-                        if (result.Success == DownloadStatus.PENDING)
+                        if (result.Status == DownloadStatus.PENDING)
                         {
                             showWaitingOverlay();
                         }
-                        else if (result.Success == DownloadStatus.READY)
+                        else if (result.Status == DownloadStatus.READY)
                         {
                             stopWaitingOverlay();
                         }
