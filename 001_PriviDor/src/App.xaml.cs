@@ -13,7 +13,6 @@ using Microsoft.Phone.Shell;
 using PriviDor.Resources;
 using PriviDor.Utils;
 using PriviDor.DataModel;
-using PlayToConnect = PlayToLibrary.PlayToConnection;
 using PlayToLibrary.Interface;
 using PlayToLibrary.Utils;
 
@@ -122,7 +121,7 @@ namespace PriviDor
         private void AppInit(IDictionary<Enum, string> storedSetting = null)
         {
             // Initalise the library
-            PlayToConnect = new PlayToConnect(_isoPath);
+            PlayToConnect = new PlayToLibrary.PlayToConnection(_isoPath);
 
             if(PlayToConnect.OneDrive)
             {
@@ -458,15 +457,15 @@ namespace PriviDor
                         {
                             case MediaType.Picture:
                                 ZmediaInstance.GenerateImageCache();
-                                Recoverobject<PictureObject>(item, idqueue);
+                                RecoverObject<PictureObject>(item, idqueue);
                                 break;
                             case MediaType.Audio:
                                 ZmediaInstance.GenerateAudioCache();
-                                Recoverobject<SongObject>(item, idqueue);
+                                RecoverObject<SongObject>(item, idqueue);
                                 break;
                             case MediaType.Video:
                                 ZmediaInstance.GenerateVideoCache();
-                                Recoverobject<VideoObject>(item, idqueue);
+                                RecoverObject<VideoObject>(item, idqueue);
                                 break;
                             default:
                                 break;
@@ -488,7 +487,7 @@ namespace PriviDor
         /// Rebuilds the shared item from the six entries laid out by FormStorageItem. The positions
         /// read here must match that order.
         /// </summary>
-        private void Recoverobject<T>(List<string> item, List<string> idqueue) where T : MediaObject
+        private void RecoverObject<T>(List<string> item, List<string> idqueue) where T : MediaObject
         {
             if (item == null || item.Count < 6)
             {

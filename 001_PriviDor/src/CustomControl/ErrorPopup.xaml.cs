@@ -40,17 +40,17 @@ namespace PriviDor.CustomControl
                 return;
             }
             IsVisible = true;
-            var e = new ErrorPopup()
+            var popup = new ErrorPopup()
                 {_title = title, _content = notes, _button1Content = button1Content, _button2Content = button2Content, _del1 = del1, _del2 = del2};
-            e.showPopup(true);
+            popup.showPopup(true);
         }
 
         //for video not encode
         public static void ShowCannotCancel(string title, string notes, string button1Content, RoutedEventHandler del1 = null, string button2Content = null, RoutedEventHandler del2 = null)
         {
-            var e = new ErrorPopup()
+            var popup = new ErrorPopup()
                 { _title = title, _content = notes, _button1Content = button1Content, _button2Content = button2Content, _del1 = del1, _del2 = del2 };
-            e.showPopup(false);
+            popup.showPopup(false);
         }
 
         private void showPopup(bool cancel)
@@ -61,16 +61,16 @@ namespace PriviDor.CustomControl
             timer.Interval = TimeSpan.FromSeconds(1);
             timer.Tick += (o, arg) =>
                 {
-                    var currentPage =
+                    var rootFrame =
                         (PhoneApplicationFrame)Application.Current.RootVisual;
-                    if (currentPage != null)
+                    if (rootFrame != null)
                     {
                         _cancel = cancel;
                         // The back key closes the popup only when it is cancellable. HidePopup
                         // unhooks this handler.
                         if (_cancel)
                         {
-                            currentPage.BackKeyPress +=
+                            rootFrame.BackKeyPress +=
                                 RootPageBackKeyPress;
                         }
                         TextBlockTitle.Text = _title;

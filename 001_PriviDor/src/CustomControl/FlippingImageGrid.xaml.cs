@@ -32,7 +32,7 @@ namespace PriviDor.CustomControl
         const byte BIG_IMAGE = 2;
         private int row;
         private int column;
-        private int lastRnd = 0;
+        private int lastIndex = 0;
         
         private byte[,] table;
         private Random rnd;
@@ -108,11 +108,11 @@ namespace PriviDor.CustomControl
         {
             try
             {
-                int rnd = this.rnd.Next(0, this.storyboardList.Count);
-                if (rnd != lastRnd || this.storyboardList.Count == 1)
+                int index = this.rnd.Next(0, this.storyboardList.Count);
+                if (index != lastIndex || this.storyboardList.Count == 1)
 				{
-					this.lastRnd = rnd;
-					this.storyboardList[rnd].Begin();
+					this.lastIndex = index;
+					this.storyboardList[index].Begin();
 				}
             }catch(Exception ex){
                 MessageBox.Show(ex.Message);
@@ -127,16 +127,16 @@ namespace PriviDor.CustomControl
         {
             for (int i = 0; i < rows; i++)
             {
-                RowDefinition row = new RowDefinition();
-                row.Height = new GridLength((double)size);
-                baseGrid.RowDefinitions.Add(row);
+                RowDefinition rowDefinition = new RowDefinition();
+                rowDefinition.Height = new GridLength(size);
+                baseGrid.RowDefinitions.Add(rowDefinition);
             }
 
             for (int i = 0; i < columns; i++)
             {
-                ColumnDefinition column = new ColumnDefinition();
-                column.Width = new GridLength((double)size);
-                baseGrid.ColumnDefinitions.Add(column);
+                ColumnDefinition columnDefinition = new ColumnDefinition();
+                columnDefinition.Width = new GridLength(size);
+                baseGrid.ColumnDefinitions.Add(columnDefinition);
             }
         }
 
@@ -288,8 +288,8 @@ namespace PriviDor.CustomControl
             Grid grid = new Grid();
             grid.Children.Add(img); 
 
-            Grid.SetColumn(grid, (int)cord.X.Value);
-            Grid.SetRow(grid, (int)cord.Y.Value);
+            Grid.SetColumn(grid, cord.X.Value);
+            Grid.SetRow(grid, cord.Y.Value);
 
             baseGrid.Children.Add(grid);
             grid.Projection = new PlaneProjection();

@@ -10,9 +10,9 @@ namespace PriviDor.CustomControl
     /// </summary>
     public partial class VolumeControl : OverlayControl
     {
-        public delegate void VolumeEVent(object sender, EventArgs e);
+        public delegate void VolumeEvent(object sender, EventArgs e);
 
-        public event VolumeEVent VolumeChanged;
+        public event VolumeEvent VolumeChanged;
 
         public VolumeControl()
         {

@@ -40,10 +40,10 @@ namespace PriviDor.Utils
             // The timer fires once, 1000 ms after construction, and has no period. Only the wifi
             // handler re-arms it.
             timer_ = new Timer(_ =>
-                ntpClient_.GetTimeDelta((delta, ret) =>
+                ntpClient_.GetTimeDelta((delta, answered) =>
                 {
                     TimeDelta = delta;
-                    InternetConnection = ret;
+                    InternetConnection = answered;
                 }), null, 1000, Timeout.Infinite);
         }
 
@@ -60,15 +60,13 @@ namespace PriviDor.Utils
             {
                 App.PlaytoContext.IsProgressing = true;
 
-                var initializeTask = await authClient_.InitializeAsync(SCOPE);
-                LiveLoginResult result = initializeTask;
+                LiveLoginResult result = await authClient_.InitializeAsync(SCOPE);
 
                 // InitializeAsync can restore a saved session. LoginAsync runs only when that does
                 // not yield Connected.
-                if (initializeTask.Status != LiveConnectSessionStatus.Connected)
+                if (result.Status != LiveConnectSessionStatus.Connected)
                 {
-                    var authTask = await authClient_.LoginAsync(SCOPE);
-                    result = authTask;
+                    result = await authClient_.LoginAsync(SCOPE);
                 }
 
                 if (result != null && result.Status == LiveConnectSessionStatus.Connected)
@@ -86,9 +84,9 @@ namespace PriviDor.Utils
                     return true;
                 }
             }
-            catch (LiveAuthException leAux)
+            catch (LiveAuthException ex)
             {
-                OneDriveError = leAux.ErrorCode;
+                OneDriveError = ex.ErrorCode;
             }
             catch (Exception) { /* ignore */ }
 
@@ -161,8 +159,7 @@ namespace PriviDor.Utils
                         return null;
 
                     App.PlaytoContext.IsProgressing = true;
-                    var opResult = await connectClient_.GetAsync(query, tokenSource_.Token);
-                    result = opResult;
+                    result = await connectClient_.GetAsync(query, tokenSource_.Token);
                     skyDriveCache_[query] = result;
                 }
                 catch (TaskCanceledException) { /* ignore */ }
@@ -227,7 +224,7 @@ namespace PriviDor.Utils
             // '.' gives "abc".
             string file = media.ID_S + Path.GetExtension(media.Name);
                         
-            string tmp = downloadFolder + file;
+            string transferPath = downloadFolder + file;
             int size = 0;
 
             try
@@ -253,13 +250,13 @@ namespace PriviDor.Utils
                         // The file downloads into /shared/transfers, the folder background
                         // transfers write to, and is moved afterwards.
                         await connectClient_.BackgroundDownloadAsync(media.ID_S + "/content",
-                            new Uri(tmp, UriKind.RelativeOrAbsolute), token);
+                            new Uri(transferPath, UriKind.RelativeOrAbsolute), token);
 
                         // After Dispose the move and all notifications are skipped.
                         if (closePending_)
                             return true;
 
-                        iso.MoveFile(tmp, file);
+                        iso.MoveFile(transferPath, file);
                     }
 
                     var isoFile = iso.OpenFile(file, FileMode.Open);

@@ -34,7 +34,7 @@ namespace PriviDor.View
         {
             base.OnNavigatedTo(e);
             vm.SkyDriveEvent += vm_SkyDriveEvent;
-            VolumeControl.VolumeChanged += new CustomControl.VolumeControl.VolumeEVent(VolumeControl_VolumeChanged);
+            VolumeControl.VolumeChanged += new CustomControl.VolumeControl.VolumeEvent(VolumeControl_VolumeChanged);
             SeekController.MediaPositionChanged += new CustomControl.SeekControl.SeekEvent(SeekController_MediaPositionChanged);
             App.Skydrive.DownloadDone += SkyDrive_DownloadDone;
             timer_ = new DispatcherTimer();
@@ -127,7 +127,7 @@ namespace PriviDor.View
             CloseSlideShowControl();
             CloseVolumeControl();
             CloseSeekControl();
-            VolumeControl.VolumeChanged -= new CustomControl.VolumeControl.VolumeEVent(VolumeControl_VolumeChanged);
+            VolumeControl.VolumeChanged -= new CustomControl.VolumeControl.VolumeEvent(VolumeControl_VolumeChanged);
             SeekController.MediaPositionChanged -= new CustomControl.SeekControl.SeekEvent(SeekController_MediaPositionChanged);
             vm.SkyDriveEvent -= vm_SkyDriveEvent;
             App.Skydrive.DownloadDone -= SkyDrive_DownloadDone;

@@ -33,7 +33,7 @@ namespace PriviDor.View
         protected async override void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
-            VolumeControl.VolumeChanged += new CustomControl.VolumeControl.VolumeEVent(VolumeControl_VolumeChanged);
+            VolumeControl.VolumeChanged += new CustomControl.VolumeControl.VolumeEvent(VolumeControl_VolumeChanged);
             SeekController.MediaPositionChanged += new CustomControl.SeekControl.SeekEvent(SeekController_MediaPositionChanged);
             // The video list must be loaded before the shared item can be looked up and
             // highlighted.
@@ -57,7 +57,7 @@ namespace PriviDor.View
             CloseSlideShowControl();
             CloseVolumeControl();
             CloseSeekControl();
-            VolumeControl.VolumeChanged -= new CustomControl.VolumeControl.VolumeEVent(VolumeControl_VolumeChanged);
+            VolumeControl.VolumeChanged -= new CustomControl.VolumeControl.VolumeEvent(VolumeControl_VolumeChanged);
             SeekController.MediaPositionChanged -= new CustomControl.SeekControl.SeekEvent(SeekController_MediaPositionChanged);
         }
 

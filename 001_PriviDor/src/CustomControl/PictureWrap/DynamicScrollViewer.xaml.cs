@@ -250,10 +250,10 @@ namespace PriviDor.CustomControl.PictureWrap
         /// <param name="e">The <see cref="System.Windows.VisualStateChangedEventArgs" /> instance containing the event data.</param>
         void ScrollViewer_CurrentStateChanging(object sender, VisualStateChangedEventArgs e)
         {
-            string newString = e.NewState.Name;
+            string newStateName = e.NewState.Name;
             // Polling starts only while scrolling and the counter is reset, so the timer runs
             // until scrolling ends.
-            if (newString == "Scrolling")
+            if (newStateName == "Scrolling")
             {
                 _listeningTimer.Start();
                 lock (_listeningTimer)
@@ -261,7 +261,7 @@ namespace PriviDor.CustomControl.PictureWrap
                     _extraPollCounter = 0;
                 }
             }
-            else if (newString == "NotScrolling")
+            else if (newStateName == "NotScrolling")
             {
                 lock (_listeningTimer)
                 {

@@ -7,7 +7,7 @@ namespace PriviDor.CustomControl.PictureWrap
     public static class PicturePlaceFluidCalculate
     {
         //This is for placing photos that are 2x2 items.
-        public static double Build(ObservableCollection<IModel> list, bool IsFavoritesMode)
+        public static double Build(ObservableCollection<IModel> list, bool isSimpleMode)
         {
             double y = 0;
             // Twice the item count in rows is enough even if every item is a 2×2 group, as each

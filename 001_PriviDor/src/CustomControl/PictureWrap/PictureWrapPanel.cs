@@ -107,7 +107,7 @@ namespace PriviDor.CustomControl.PictureWrap
 
             // Removal runs first so the created range reflects only kept tiles before gaps are
             // filled.
-            RemItems(pos, viewportHeight);
+            RemoveItems(pos, viewportHeight);
             AddItems(pos, viewportHeight);
         }
 
@@ -194,16 +194,14 @@ namespace PriviDor.CustomControl.PictureWrap
 
             // The y is stored with the tile so removal can test position without reading the
             // model.
-            CreatedItem tmpCreatedItem = new CreatedItem()
+            CreatedItems.Add(new CreatedItem()
             {
                 y = model.Y,
                 pictureListItem = newItem
-            };
-
-            CreatedItems.Add(tmpCreatedItem);
+            });
         }
 
-        void RemItems(double pos, double viewportHeight)
+        void RemoveItems(double pos, double viewportHeight)
         {
             // if we don't have any created items, there is nothing to do
             if (CreatedItems.Count == 0)
@@ -227,32 +225,32 @@ namespace PriviDor.CustomControl.PictureWrap
             // check for exiting items and delete as we go; note if the current collection of items already fits within the bounds of
             // the view port we do not need to take any actions, so we don't enumerate
 
-            List<CreatedItem> removedCIs = new List<CreatedItem>();
+            List<CreatedItem> removedItems = new List<CreatedItem>();
             // Tiles outside the kept band are released; removal is collected first because
             // CreatedItems cannot change while it is enumerated.
-            foreach (CreatedItem tmp_ci in CreatedItems.Where(o => o.y < neededMinY || o.y > neededMaxY))
+            foreach (CreatedItem createdItem in CreatedItems.Where(o => o.y < neededMinY || o.y > neededMaxY))
             {
                 // Source and Model are cleared so a removed tile holds no image and tap handling
                 // ignores it.
-                tmp_ci.pictureListItem.thumbnail.Source = null;
-                tmp_ci.pictureListItem.Model = null;
-                Children.Remove(tmp_ci.pictureListItem);
-                removedCIs.Add(tmp_ci);
+                createdItem.pictureListItem.thumbnail.Source = null;
+                createdItem.pictureListItem.Model = null;
+                Children.Remove(createdItem.pictureListItem);
+                removedItems.Add(createdItem);
             }
 
             // clean up any memory of those items, since we could again need to recreate them later
-            foreach (CreatedItem tmp_ci in removedCIs)
+            foreach (CreatedItem createdItem in removedItems)
             {
-                CreatedItems.Remove(tmp_ci);
+                CreatedItems.Remove(createdItem);
             }
 
-            removedCIs = null;
+            removedItems = null;
         }
 
         private void PictureWrapPanel_Tap(object sender, GestureEventArgs e)
         {
-            PictureWrapPanel tmpPanel = sender as PictureWrapPanel;
-            if (tmpPanel != null)
+            PictureWrapPanel panel = sender as PictureWrapPanel;
+            if (panel != null)
             {
                 // Walks up from the hit element to the enclosing tile, since taps land on its
                 // inner parts.
@@ -260,14 +258,14 @@ namespace PriviDor.CustomControl.PictureWrap
                 {
                     if (item is PictureListItem)
                     {
-                        PictureListItem tmpItem = item as PictureListItem;
+                        PictureListItem tappedItem = item as PictureListItem;
 
-                        IModel model = tmpItem.Model;
+                        IModel model = tappedItem.Model;
 
                         // A tile with no model has been released and is not recorded as tapped.
                         if (model == null) break;
 
-                        LastPictureListItemTap = tmpItem;
+                        LastPictureListItemTap = tappedItem;
                         break;
                     }
                 }
@@ -285,14 +283,12 @@ namespace PriviDor.CustomControl.PictureWrap
             {
                 // some elements on the children collection might not be photoitems,
                 // so check the cast here and release it whenever it is a photoitem
-                PictureListItem tmp_pictureListItem;
-                tmp_pictureListItem = child as PictureListItem;
-                if (tmp_pictureListItem != null)
+                PictureListItem pictureListItem = child as PictureListItem;
+                if (pictureListItem != null)
                 {
-                    tmp_pictureListItem.thumbnail.Source = null;
-                    tmp_pictureListItem.Model = null;
-                    tmp_pictureListItem.DataContext = null;
-                    tmp_pictureListItem = null;
+                    pictureListItem.thumbnail.Source = null;
+                    pictureListItem.Model = null;
+                    pictureListItem.DataContext = null;
 
                 }
             }
@@ -315,10 +311,10 @@ namespace PriviDor.CustomControl.PictureWrap
         {
             if (model.Container == false)
             {
-                // Photos are one cell, 102 × 102, matching SINGLEHEIGHT.
-                item.Width = 102;
+                // Photos are one cell, SINGLEHEIGHT square.
+                item.Width = PictureSettings.SINGLEHEIGHT;
               
-                item.Height = 102;
+                item.Height = PictureSettings.SINGLEHEIGHT;
             }
             else
             {
