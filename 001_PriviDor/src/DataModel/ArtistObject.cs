@@ -17,8 +17,8 @@ namespace PriviDor.DataModel
 
         private List<SongObject> _songs;
         
-        public ArtistObject(uint id, IZmediaInterface zmediaInstace)
-            : base(id, MediaType.ARTIST, zmediaInstace)
+        public ArtistObject(uint id, IZmediaInterface zmediaInstance)
+            : base(id, MediaType.ARTIST, zmediaInstance)
         {
             this.SongIdsList = new List<string>();
         }
@@ -78,12 +78,12 @@ namespace PriviDor.DataModel
                 uint[] albumsIds = ZMediaInstance.GetItems(this.Type, ID, MediaType.MUSIC_ALBUM);
                 if (albumsIds != null && albumsIds.Length > 0)
                 {
-                    List<SongAlbumObject> _songAlbumObjectList = new List<SongAlbumObject>();
+                    List<SongAlbumObject> albums = new List<SongAlbumObject>();
                     for (int i = 0; i < albumsIds.Length; i++)
                     {
-                        _songAlbumObjectList.Add(new SongAlbumObject(albumsIds[i], ZMediaInstance));
+                        albums.Add(new SongAlbumObject(albumsIds[i], ZMediaInstance));
                     }
-                    return _songAlbumObjectList;
+                    return albums;
                 }
                 return null;
 

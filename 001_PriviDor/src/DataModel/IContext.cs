@@ -6,7 +6,7 @@ namespace PriviDor.DataModel
 {
     public delegate void ContextEventHandler(object sender, ContextEvent contextEvent);
 
-    public delegate void NavigationEventHandler(object sender, NavigatationEvent e);
+    public delegate void NavigationEventHandler(object sender, NavigationEvent e);
 
     /// <summary>
     /// The sharing context the pages and the app work through: what is shared to the connected

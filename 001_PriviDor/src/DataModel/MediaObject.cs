@@ -22,7 +22,7 @@ namespace PriviDor.DataModel
             private set { _zMediaInstance = value; }
         }
 
-        #region NPropertyChanged
+        #region INotifyPropertyChanged
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -104,7 +104,7 @@ namespace PriviDor.DataModel
             GoToConnectionPage();
         }
 
-        public void VolumeControl_VolumeChanged(object sender, EventArgs type)
+        public void VolumeControl_VolumeChanged(object sender, EventArgs e)
         {
             PlayContext.VolumeChanged();
         }
@@ -283,7 +283,7 @@ namespace PriviDor.DataModel
             UpdatePlayButton();
         }
 
-        private void PlayContextNavigationEvent(object sender, NavigatationEvent e)
+        private void PlayContextNavigationEvent(object sender, NavigationEvent e)
         {
             NavigationService.Navigate(new Uri(e.NavigationUrl, UriKind.Relative));
         }
@@ -518,9 +518,9 @@ namespace PriviDor.DataModel
             // With no queue the skip buttons stay enabled; with a queue of one or zero items they
             // are disabled, and a picture slideshow is then not shown as playing.
             bool isMoreThanOne = true;
-            if ((PlayContext as PlayToContext).SharingIDQueue != null)
+            if (PlayContext.SharingIDQueue != null)
             {
-                isMoreThanOne = (PlayContext as PlayToContext).SharingIDQueue.Count > 1;
+                isMoreThanOne = PlayContext.SharingIDQueue.Count > 1;
             }
             switch (PlayContext.SharingType)
             {
@@ -716,10 +716,10 @@ namespace PriviDor.DataModel
             Tombstone = tombstone;
         }
     }
-    public class NavigatationEvent : EventArgs
+    public class NavigationEvent : EventArgs
     {
         public String NavigationUrl;
-        public NavigatationEvent(String navigationUrl)
+        public NavigationEvent(String navigationUrl)
         {
             NavigationUrl = navigationUrl;
         }

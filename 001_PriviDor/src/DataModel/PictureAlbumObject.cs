@@ -25,8 +25,8 @@ namespace PriviDor.DataModel
 
         public List<string> PictureIds = new List<string>();
 
-        public PictureAlbumObject(uint id, IZmediaInterface zmediaInstace)
-            : base(id, MediaType.IMAGE_ALBUM, zmediaInstace)
+        public PictureAlbumObject(uint id, IZmediaInterface zmediaInstance)
+            : base(id, MediaType.IMAGE_ALBUM, zmediaInstance)
         {
 
         }
@@ -43,7 +43,7 @@ namespace PriviDor.DataModel
         }
 
         /// <summary>
-        /// <see cref="IMediaObject.Name"/>
+        /// <see cref="IModel.Name"/>
         /// </summary>
         public override string Name
         {

@@ -27,8 +27,7 @@ namespace PriviDor.DataModel
         {
             get 
             {
-                uint width = this.Width;
-                return width.ToString() + "x" + this.Height.ToString(); 
+                return this.Width.ToString() + "x" + this.Height.ToString(); 
             }
         }
 
@@ -38,9 +37,7 @@ namespace PriviDor.DataModel
             // UTC, and returned in UTC.
             get
             {
-                long ticks = ZMediaInstance.GetItemFileTime(Type, ID);
-                DateTime time = DateTime.FromFileTimeUtc(ticks);
-                return time;
+                return DateTime.FromFileTimeUtc(ZMediaInstance.GetItemFileTime(Type, ID));
             }
         }
 
@@ -63,8 +60,8 @@ namespace PriviDor.DataModel
             }
         }
 
-        public PictureObject(uint id, IZmediaInterface zmediaInstace)
-            : base(id, MediaType.PICTURE, zmediaInstace)
+        public PictureObject(uint id, IZmediaInterface zmediaInstance)
+            : base(id, MediaType.PICTURE, zmediaInstance)
         {
 
         }

@@ -24,7 +24,7 @@ namespace PriviDor.DataModel
     /// </summary>
     public class PlayToContext : IContext, INotifyPropertyChanged
     {
-        private IConnect _connecInterface;
+        private IConnect _connectInterface;
         private IZmediaInterface _zMediaInterface;
         private PlayMode _playMode;
         private PlayState _currentPlayState;
@@ -60,7 +60,7 @@ namespace PriviDor.DataModel
         {
             get
             {
-                return _connecInterface.CurrentDMR;
+                return _connectInterface.CurrentDMR;
             }
         }
 
@@ -69,7 +69,7 @@ namespace PriviDor.DataModel
             get
             {
                 // False before Initialize as well as when no renderer is connected.
-                return _connecInterface != null && _connecInterface.CurrentDMR != null && _connecInterface.CurrentDMR.ConnectionState == ConnectionStateType.connected;
+                return _connectInterface != null && _connectInterface.CurrentDMR != null && _connectInterface.CurrentDMR.ConnectionState == ConnectionStateType.connected;
             }
         }
 
@@ -243,8 +243,8 @@ namespace PriviDor.DataModel
                         Interval = TimeSpan.FromSeconds(_slideShowSpeed)
                     };
             _advanceOnTimeout.Tick += new EventHandler(_advanceOnTimeout_Tick);
-            _connecInterface = connectInterface;
-            _connecInterface.ConnectionEventHandler += new ConnectionHandler(_connecInterface_ConnectionEventHandler);
+            _connectInterface = connectInterface;
+            _connectInterface.ConnectionEventHandler += new ConnectionHandler(_connectInterface_ConnectionEventHandler);
             LoadLastSharedImagePath();
             if (App.PlayToConnect.OneDrive)
             {
@@ -255,9 +255,9 @@ namespace PriviDor.DataModel
         public void Deinitialize()
         {
             SaveLastSharedImagePath();
-            if (_connecInterface != null)
+            if (_connectInterface != null)
             {
-                _connecInterface.ConnectionEventHandler -= new ConnectionHandler(_connecInterface_ConnectionEventHandler);
+                _connectInterface.ConnectionEventHandler -= new ConnectionHandler(_connectInterface_ConnectionEventHandler);
             }
             // App.Skydrive exists only when OneDrive was on at start.
             if (App.Skydrive != null)
@@ -494,8 +494,7 @@ namespace PriviDor.DataModel
                 if (result == DMROperationResult.success)
                 {
                     stopSharingProcess();
-                    ContextEvent evnt = new ContextEvent("PlayState", (int)PlayState.Stopped, MediaType.UNKNOWN, _shareRootMediaId, -1);
-                    sendEvent(evnt);
+                    sendEvent(new ContextEvent("PlayState", (int)PlayState.Stopped, MediaType.UNKNOWN, _shareRootMediaId, -1));
                 }
                 else if (DMROperationResult.serviceCrashed == result)
                 {
@@ -514,7 +513,7 @@ namespace PriviDor.DataModel
                 {
                     if (sm.ID_S == _sharingIDQueue[_queueIndex])
                     {
-                        if (_connecInterface.Cloud)
+                        if (_connectInterface.Cloud)
                         {
                             item = sm.FormItemParameters();
                         }
@@ -822,7 +821,7 @@ namespace PriviDor.DataModel
         {
             get
             {
-                if (_connecInterface.TVResolution)
+                if (_connectInterface.TVResolution)
                 {
                     return "Ultra HD";
                 }
@@ -834,8 +833,7 @@ namespace PriviDor.DataModel
             set
             {
                 // Any value other than exactly "Full HD" turns Ultra HD on.
-                bool result = ("Full HD" == value) ? false : true;
-                _connecInterface.TVResolution = result;
+                _connectInterface.TVResolution = "Full HD" != value;
             }
         }
 
@@ -845,15 +843,15 @@ namespace PriviDor.DataModel
             {
                 // Speeds are Fast, Fast + Interval and Fast + 2 × Interval seconds; with fast 3
                 // and interval 2 that is 3, 5 and 7. Any other value reads as "Fast".
-                if (_slideShowSpeed == _connecInterface.SlideShowSpeedFast)
+                if (_slideShowSpeed == _connectInterface.SlideShowSpeedFast)
                 {
                     return "Fast";
                 }
-                if (_slideShowSpeed == (_connecInterface.SlideShowSpeedFast + _connecInterface.SlideShowSpeedInterval))
+                if (_slideShowSpeed == (_connectInterface.SlideShowSpeedFast + _connectInterface.SlideShowSpeedInterval))
                 {
                     return "Medium";
                 }
-                if (_slideShowSpeed == (_connecInterface.SlideShowSpeedFast + (2 * _connecInterface.SlideShowSpeedInterval)))
+                if (_slideShowSpeed == (_connectInterface.SlideShowSpeedFast + (2 * _connectInterface.SlideShowSpeedInterval)))
                 {
                     return "Slow";
                 }
@@ -866,13 +864,13 @@ namespace PriviDor.DataModel
                 switch (value)
                 {
                     case "Fast":
-                        _slideShowSpeed = _connecInterface.SlideShowSpeedFast;
+                        _slideShowSpeed = _connectInterface.SlideShowSpeedFast;
                         break;
                     case "Medium":
-                        _slideShowSpeed = _connecInterface.SlideShowSpeedFast + _connecInterface.SlideShowSpeedInterval;
+                        _slideShowSpeed = _connectInterface.SlideShowSpeedFast + _connectInterface.SlideShowSpeedInterval;
                         break;
                     case "Slow":
-                        _slideShowSpeed = _connecInterface.SlideShowSpeedFast + (2 * _connecInterface.SlideShowSpeedInterval);
+                        _slideShowSpeed = _connectInterface.SlideShowSpeedFast + (2 * _connectInterface.SlideShowSpeedInterval);
                         break;
                 }
                 _advanceOnTimeout.Interval = TimeSpan.FromSeconds(_slideShowSpeed);
@@ -914,8 +912,7 @@ namespace PriviDor.DataModel
                 long ft = (long)_sharingItemInfo["FileTime"];
                 // FileTime is a Windows file time in UTC; "y" gives the culture's year-month
                 // pattern.
-                DateTime dt = DateTime.FromFileTimeUtc(ft);
-                return dt.ToString("y");
+                return DateTime.FromFileTimeUtc(ft).ToString("y");
             }
         }
 
@@ -1011,7 +1008,7 @@ namespace PriviDor.DataModel
             if (App.Settings.Contains(key))
             {
 
-                LastSharedImagePath = (string)(App.Settings[key] as string);
+                LastSharedImagePath = App.Settings[key] as string;
             }
         }
         private void SetLastSharedImage()
@@ -1030,11 +1027,11 @@ namespace PriviDor.DataModel
             }
         }
 
-        void sendNavigationEvent(NavigatationEvent navigatation)
+        void sendNavigationEvent(NavigationEvent navigationEvent)
         {
             if (Ev_NavigationEvent != null)
             {
-                Ev_NavigationEvent(this, navigatation);
+                Ev_NavigationEvent(this, navigationEvent);
             }
 
         }
@@ -1077,23 +1074,23 @@ namespace PriviDor.DataModel
         }
 
 
-        private void _connecInterface_ConnectionEventHandler(object sender, PropertyChangedEventArgs args)
+        private void _connectInterface_ConnectionEventHandler(object sender, PropertyChangedEventArgs args)
         {
             App.RootFrame.Dispatcher.BeginInvoke(delegate()
             {
-                DMREvent arg = sender as DMREvent;
+                DMREvent dmrEvent = sender as DMREvent;
                 switch (args.PropertyName)
                 {
                     case "Volume":
-                        Volume = (int)arg.Data;
+                        Volume = (int)dmrEvent.Data;
                         break;
                     case "DMRConnection":
-                        switch ((ConnectionStateType)arg.Data)
+                        switch ((ConnectionStateType)dmrEvent.Data)
                         {
                             case ConnectionStateType.connected:
                                 _userInitiatedDisconnect = false;
                                 // it has been recovered need to tell the view about it
-                                if (RecoveredUDN != null && arg.DeviceUdn == RecoveredUDN)
+                                if (RecoveredUDN != null && dmrEvent.DeviceUdn == RecoveredUDN)
                                 {
                                     _returnFromBackground = true;
                                     if (App.BackgroundState == BackgroundPlay.Off || (SharingType != MediaType.VIDEO && SharingType != MediaType.AUDIO))
@@ -1162,14 +1159,14 @@ namespace PriviDor.DataModel
                         // Repeated reports of the same state are ignored, except the first report
                         // after recovery, which is forced through so the view is refreshed. The
                         // flag is cleared right after, so only one report is forced.
-                        if (_dmrState != (DMRState)arg.Data || _returnFromBackground)
+                        if (_dmrState != (DMRState)dmrEvent.Data || _returnFromBackground)
                         {
-                            ChangeDmrState((DMRState)arg.Data);
+                            ChangeDmrState((DMRState)dmrEvent.Data);
                         }
                         _returnFromBackground = false;
                         break;
                     case "MediaPositionInSecs":
-                        MediaPosition = (int)arg.Data;
+                        MediaPosition = (int)dmrEvent.Data;
                         // The local clock starts only for audio or video that is playing and past
                         // 0. Later reports keep correcting it.
                         if ((MediaPosition > 0) && (!_mediaPositionTimer.IsEnabled) && ((CurrentPlayState == PlayState.Playing || CurrentPlayState == PlayState.SlideShow) && (SharingType == MediaType.AUDIO || SharingType == MediaType.VIDEO)))
@@ -1178,7 +1175,7 @@ namespace PriviDor.DataModel
                         }
                         break;
                     case "SupportedActions":
-                        string actionstring = (string)arg.Data;
+                        string actionstring = (string)dmrEvent.Data;
                         // Substring match. Flags are only added here; stopSharingProcess and an
                         // Inactive report clear them.
                         if (actionstring.Contains("Pause"))
@@ -1339,13 +1336,13 @@ namespace PriviDor.DataModel
 
         private void ReconnectEventHandler(object sender, RoutedEventArgs e)
         {
-            sendNavigationEvent(new NavigatationEvent("/View/ConnectionView.xaml"));
+            sendNavigationEvent(new NavigationEvent("/View/ConnectionView.xaml"));
         }
 
         private async void WifiOffEventHandler(object sender, RoutedEventArgs e)
         {
             // show the wifi settings page. 
-            var success = await Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings-wifi:"));
+            await Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings-wifi:"));
         }
 
         private void _mediaPosition_tick(object sender, EventArgs e)

@@ -9,11 +9,11 @@ namespace PriviDor.DataModel
     public class PlaylistObject : MediaObject
     {
         public List<string> SongIdList;
-        private List<SongObject> _songlList;
-        public PlaylistObject(uint id, IZmediaInterface zmediaInstace)
-            : base(id, MediaType.PLAYLIST, zmediaInstace)
+        private List<SongObject> _songList;
+        public PlaylistObject(uint id, IZmediaInterface zmediaInstance)
+            : base(id, MediaType.PLAYLIST, zmediaInstance)
         {
-            _songlList = new List<SongObject>();
+            _songList = new List<SongObject>();
         }
 
         /// <summary>
@@ -24,8 +24,8 @@ namespace PriviDor.DataModel
         {
             get
             {
-                if (_songlList.Count > 0)
-                    return _songlList;
+                if (_songList.Count > 0)
+                    return _songList;
 
                 uint[] songsIds = ZMediaInstance.GetItems(this.Type, ID, MediaType.SONG);
 
@@ -35,11 +35,11 @@ namespace PriviDor.DataModel
 
                     foreach (var item in songsIds.Select(id => new SongObject(id, ZMediaInstance)))
                     {
-                        _songlList.Add(item);
+                        _songList.Add(item);
                         this.SongIdList.Add(item.ID.ToString());
                     }
                 }
-                return _songlList;
+                return _songList;
             }
         }
     }

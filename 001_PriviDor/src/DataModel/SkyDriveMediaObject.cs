@@ -46,40 +46,40 @@ namespace PriviDor.DataModel
         {
             string extension = name.Substring(name.LastIndexOf('.') + 1).ToLower();
  
-            FormatCode tempFormCode;
+            FormatCode formatCode;
             switch (extension)
             {
                 case "jpg":
-                    tempFormCode = FormatCode.EXIF;
+                    formatCode = FormatCode.EXIF;
                     break;
                 case "png":
-                    tempFormCode = FormatCode.PNG;
+                    formatCode = FormatCode.PNG;
                     break;
                 case "gif":
-                    tempFormCode = FormatCode.GIF;
+                    formatCode = FormatCode.GIF;
                     break;
                 case "avi":
-                    tempFormCode = FormatCode.AVI;
+                    formatCode = FormatCode.AVI;
                     break;
                 case "mp3":
-                    tempFormCode = FormatCode.MP3;
+                    formatCode = FormatCode.MP3;
                     break;
                 case "wma":
-                    tempFormCode = FormatCode.WMA;
+                    formatCode = FormatCode.WMA;
                     break;
                 case "aac":
-                    tempFormCode = FormatCode.AAC;
+                    formatCode = FormatCode.AAC;
                     break;
                 case "mp4":
-                    tempFormCode = FormatCode.MP4_CONTAINER;
+                    formatCode = FormatCode.MP4_CONTAINER;
                     break;
                 default:
-                    tempFormCode = FormatCode.UNDEFINED;
+                    formatCode = FormatCode.UNDEFINED;
                     break;
             }
                 
                
-            return (int)tempFormCode;
+            return (int)formatCode;
         }
 
         public uint Width

@@ -96,9 +96,7 @@ namespace PriviDor.DataModel
         /// </summary>
         public override System.Collections.Generic.IDictionary<string, object> FormItemParameters()
         {
-            System.Collections.Generic.IDictionary<string, object> result;
-
-            result = new Dictionary<string, object>()
+            return new Dictionary<string, object>()
             {
                 { "Id", this.ID_S },
                 { "Name", this.Name },
@@ -106,7 +104,6 @@ namespace PriviDor.DataModel
                 { "FileSize", this.Size },
                 { "Type", this.Type }
             };
-            return result;
         }
 
         public int Duration

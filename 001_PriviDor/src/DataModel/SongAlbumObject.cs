@@ -11,8 +11,8 @@ namespace PriviDor.DataModel
         private List<SongObject> _songs;
         public List<string> SongIds = new List<string>();
 
-        public SongAlbumObject(uint id, IZmediaInterface zmediaInstace)
-            : base(id, MediaType.MUSIC_ALBUM, zmediaInstace)
+        public SongAlbumObject(uint id, IZmediaInterface zmediaInstance)
+            : base(id, MediaType.MUSIC_ALBUM, zmediaInstance)
         {
 
         }
@@ -89,9 +89,7 @@ namespace PriviDor.DataModel
                 for (int i = 0; i < songIds.Length; i++)
                 {
                     this.SongIds.Add(Convert.ToString(songIds[i]));
-                    SongObject _songObj = new SongObject(songIds[i], this.ZMediaInstance);
-                    
-                    _songs.Add(_songObj);
+                    _songs.Add(new SongObject(songIds[i], this.ZMediaInstance));
                 
                 }
             }

@@ -14,12 +14,12 @@ namespace PriviDor.DataModel
         /// Every song gets an album object for its parent id, so AlbumObject is non-null unless
         /// reassigned later.
         /// </summary>
-        public SongObject(uint id, IZmediaInterface zmediaInstace)
-            : base(id, MediaType.SONG, zmediaInstace)
+        public SongObject(uint id, IZmediaInterface zmediaInstance)
+            : base(id, MediaType.SONG, zmediaInstance)
         {
             if (this.AlbumObject == null)
             {
-                this.AlbumObject = new SongAlbumObject(this.ParentId, zmediaInstace);
+                this.AlbumObject = new SongAlbumObject(this.ParentId, zmediaInstance);
             }
         }
 

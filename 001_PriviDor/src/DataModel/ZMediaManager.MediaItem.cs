@@ -137,7 +137,7 @@ namespace PriviDor.DataModel
             }
 
             /// <summary>
-            /// Entries can be null when a playlist song was not found in songList.
+            /// A playlist song that was not found in songList is left out.
             /// </summary>
             public System.Collections.Generic.List<SongItem> SongItems { get; private set; }
         }

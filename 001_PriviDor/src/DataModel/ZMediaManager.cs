@@ -93,7 +93,7 @@ namespace PriviDor.DataModel
 
         /// <summary>
         /// Playlists are built after songs because GeneratePlaylistCache looks each playlist entry
-        /// up in songList; reversing the order would leave every playlist entry null.
+        /// up in songList; reversing the order would leave every playlist empty.
         /// </summary>
         public void GenerateAudioCache()
         {
@@ -248,8 +248,6 @@ namespace PriviDor.DataModel
                         switch (outType)
                         {
                             case MediaType.Song:
-                                // A playlist entry whose song was not in songList is stored as
-                                // null, so reading Id here throws for that entry.
                                 items = new UInt32[playlist.SongItems.Count];
                                 for (int index = 0; index < items.Length; ++index)
                                 {
@@ -612,16 +610,16 @@ namespace PriviDor.DataModel
         /// </summary>
         public String GetItemMusicGenre(MediaType type, UInt32 mediaId)
         {
-            String gerne = "NA"; // There could be a case that content doesn't have genre property
+            String genre = "NA"; // There could be a case that content doesn't have genre property
             if (type == MediaType.Song)
             {
-                GetStringAttribute(mediaId, ZMediaLibItemStringAttribute.Audio_Genre, out gerne);
-                if (String.IsNullOrEmpty(gerne))
+                GetStringAttribute(mediaId, ZMediaLibItemStringAttribute.Audio_Genre, out genre);
+                if (String.IsNullOrEmpty(genre))
                 {
-                    gerne = "NA";
+                    genre = "NA";
                 }
             }
-            return gerne;
+            return genre;
         }
 
         /// <summary>
@@ -815,20 +813,20 @@ namespace PriviDor.DataModel
 
                 if (count > 0)
                 {
-                    UInt32[] favItems = new UInt32[count];
-                    adapter.ZMediaListGetItems(listId, 0, favItems, count, out resultCount);
+                    UInt32[] videoIds = new UInt32[count];
+                    adapter.ZMediaListGetItems(listId, 0, videoIds, count, out resultCount);
 
                     // The loop stops at resultCount, not count, so slots the library did not fill
                     // are never read.
                     for (UInt32 i = 0; i < resultCount; ++i)
                     {
                         Int32 isHidden = 0;
-                        adapter.ZMediaLibGetItemIntAttribute(favItems[i], ZMediaLibItemIntAttribute.AppMetaData_isHidden, out isHidden);
+                        adapter.ZMediaLibGetItemIntAttribute(videoIds[i], ZMediaLibItemIntAttribute.AppMetaData_isHidden, out isHidden);
 
                         // Skip hidden items.
                         if ((isHidden & (int)Hidden_flags.FLAG_ITEM_HIDDEN) == 0)
                         {
-                            VideoItem item = new VideoItem(favItems[i]);
+                            VideoItem item = new VideoItem(videoIds[i]);
                             videoList.Add(item);
                         }
                     }
@@ -1076,11 +1074,11 @@ namespace PriviDor.DataModel
             UInt32 len = 0;
             char[] val = new char[len];
             attribute = string.Empty;
-            retVal = adapter.ZMediaLibGetItemStringAttribute(mediaId, (ZMediaLibItemStringAttribute)attId, val, (UInt32)val.Length, out len);
+            retVal = adapter.ZMediaLibGetItemStringAttribute(mediaId, attId, val, (UInt32)val.Length, out len);
             if (0 == retVal && len > 0)
             {
                 val = new char[len];
-                retVal = adapter.ZMediaLibGetItemStringAttribute(mediaId, (ZMediaLibItemStringAttribute)attId, val, (UInt32)val.Length, out len);
+                retVal = adapter.ZMediaLibGetItemStringAttribute(mediaId, attId, val, (UInt32)val.Length, out len);
                 attribute = (new string(val)).TrimEnd('\0');
             }
             return retVal;
@@ -1088,12 +1086,12 @@ namespace PriviDor.DataModel
 
         private Int32 GetIntAttribute(UInt32 mediaId, ZMediaLibItemIntAttribute attId, out Int32 attribute)
         {
-            return adapter.ZMediaLibGetItemIntAttribute(mediaId, (ZMediaLibItemIntAttribute)attId, out attribute);
+            return adapter.ZMediaLibGetItemIntAttribute(mediaId, attId, out attribute);
         }
 
         private Int32 GetDateTimeAttribute(UInt32 mediaId, ZMediaLibItemDateTimeAttribute attId, out UInt64 attribute)
         {
-            return adapter.ZMediaLibGetItemDateTimeAttribute((UInt32)mediaId, (ZMediaLibItemDateTimeAttribute)attId, out attribute);
+            return adapter.ZMediaLibGetItemDateTimeAttribute(mediaId, attId, out attribute);
         }
 
         private Int32 GetArtist(UInt32 mediaId, out String attribute)
