@@ -43,11 +43,10 @@ namespace PriviDor.View
 
         private void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The search and empty-list flags become visibility here, as the app has no
-            // converters.
-            if (e.PropertyName == "IsSerachInProgress")
+            // The search and empty-list flags become visibility here.
+            if (e.PropertyName == "IsSearchInProgress")
             {
-                SearchProgress.Visibility = vm.IsSerachInProgress ? Visibility.Visible : Visibility.Collapsed;
+                SearchProgress.Visibility = vm.IsSearchInProgress ? Visibility.Visible : Visibility.Collapsed;
             }
             else if (e.PropertyName == "EmptyListTextVisible")
             {

@@ -124,7 +124,7 @@ namespace PriviDor.View
 
         private void SharePicture(PictureObject picture, List<string> ids, int listId, string listName)
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
             vm.SelectedItem = picture;
             vm.SelectedItem.Selected = true;
 
@@ -162,7 +162,7 @@ namespace PriviDor.View
         {
             if (index >= -1)
             {
-                vm.RemoveHighlite();
+                vm.RemoveHighlight();
             }
 
             if (index < 0)

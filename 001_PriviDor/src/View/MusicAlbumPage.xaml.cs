@@ -109,7 +109,7 @@ namespace PriviDor.View
         /// </summary>
         private void FocusOnSharedItem()
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
 
             if (PlayContext.Connected)
             {
@@ -143,7 +143,7 @@ namespace PriviDor.View
 		/// <param name="e">Event arguments</param>
         private void songSelected(object sender, SelectionChangedEventArgs e)
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
             var song = songList.SelectedItem as SongObject;
             if (song != null)
             {

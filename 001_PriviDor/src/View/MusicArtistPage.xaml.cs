@@ -50,10 +50,10 @@ namespace PriviDor.View
                 // album page.
                 vm.Initialize(uint.Parse(id));
 
-                string str;
+                string focus;
                 // focusOnShared=1 is added by this page's own songSelected URL; only then does
                 // focusing also switch the pivot to the songs list.
-                if (NavigationContext.QueryString.TryGetValue("focusOnShared", out str) && str == "1")
+                if (NavigationContext.QueryString.TryGetValue("focusOnShared", out focus) && focus == "1")
                 {
                     // focus on shared item
                     FocusOnSharedItem();
@@ -113,7 +113,7 @@ namespace PriviDor.View
         /// </summary>
         private void FocusOnSharedItem(bool changePivot = true)
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
 
             // Focusing also requires Sharing, not only a connection, which the album page does not
             // check.
@@ -168,7 +168,7 @@ namespace PriviDor.View
         /// <param name="e">Event arguments</param>
         private void songSelected(object sender, SelectionChangedEventArgs e)
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
             var song = SongSelector.SelectedItem as SongObject;
             if (song != null)
             {

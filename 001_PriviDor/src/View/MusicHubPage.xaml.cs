@@ -104,10 +104,10 @@ namespace PriviDor.View
         /// </summary>
         private void FocusOnSharedItem(bool ChangePivot = true)
         {
-            vm.RemoveHighlite();
-            // 2223421 is the list ID this page gives the all-songs list in songSelected; a shared
+            vm.RemoveHighlight();
+            // ALLSONGS_ID is the list ID this page gives the all-songs list in songSelected; a shared
             // playlist or album uses a different ID and is not highlighted here.
-            if (PlayContext.Connected && PlayContext.Sharing && PlayContext.SharingListID == 2223421.ToString())
+            if (PlayContext.Connected && PlayContext.Sharing && PlayContext.SharingListID == App.ALLSONGS_ID.ToString())
             {
                 try
                 {
@@ -159,7 +159,7 @@ namespace PriviDor.View
                 // The return URL and the list context are set before the connection check, so
                 // playback can start once the connection page brings the user back.
                 PlayContext.NavigationUrl = "/View/MusicHubPage.xaml?focusOnShared=1";
-                PlayContext.SetMediaItemContext(vm.SongIds, index, song.FormItemParameters(), 2223421.ToString(), "", false);
+                PlayContext.SetMediaItemContext(vm.SongIds, index, song.FormItemParameters(), App.ALLSONGS_ID.ToString(), "", false);
 
                 if (!PlayContext.Connected)
                 {
@@ -217,7 +217,7 @@ namespace PriviDor.View
         {
             // A tap on the now-playing bar stays on this page when the shared list is the
             // all-songs list; otherwise it opens the sharing page.
-            if (PlayContext.SharingListID == 2223421.ToString())
+            if (PlayContext.SharingListID == App.ALLSONGS_ID.ToString())
             {
                 FocusOnSharedItem(true);
             }
@@ -234,7 +234,7 @@ namespace PriviDor.View
             // highlight as it is.
             if (index >= -1)
             {
-                vm.RemoveHighlite();
+                vm.RemoveHighlight();
             }
 
             if (index < 0)
@@ -242,7 +242,7 @@ namespace PriviDor.View
                 return;
             }
 
-            if (listId == 2223421.ToString())
+            if (listId == App.ALLSONGS_ID.ToString())
             {
                 try
                 {

@@ -78,7 +78,7 @@ namespace PriviDor.View
 
         private void FocusOnSharedItem()
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
             // vm.Playlist stays null when no Id was passed, and this line then throws a
             // NullReferenceException.
             if (PlayContext.Connected && PlayContext.Sharing && PlayContext.SharingListID == vm.Playlist.ID_S)
@@ -102,7 +102,7 @@ namespace PriviDor.View
             {
                 // Unlike the hub, a tap always calls Play, even while something is already
                 // playing.
-                vm.RemoveHighlite();
+                vm.RemoveHighlight();
                 PlayContext.SetMediaItemContext(vm.Playlist.SongIdList, vm.Playlist.Songs.IndexOf(song), song.FormItemParameters(), vm.Playlist.ID_S, vm.Playlist.Name, false);
                 PlayContext.NavigationUrl = "/View/MusicPlaylistPage.xaml?Id=" + vm.Playlist.ID;
                 SongSelector.SelectedItem = null;

@@ -144,7 +144,7 @@ namespace PriviDor.View
 
         private void FocusOnSharedItem(bool scrollToItem)
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
             if (PlayContext.Connected && PlayContext.Sharing && PlayContext.SharingListID == vm.Album.ID_S)
             {
                 try
@@ -174,7 +174,7 @@ namespace PriviDor.View
             if(vm.SelectedItem != null && photo.ID == vm.SelectedItem.ID)
                 return; 
 
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
 
             // PictureIds holds only pictures, so this index has no folder offset.
             int index = vm.Album.PictureIds.IndexOf(photo.ID.ToString());
@@ -197,7 +197,7 @@ namespace PriviDor.View
             {
                 // A subfolder opens a new instance of this same page, which adds another entry to
                 // the back stack.
-                this.NavigationService.Navigate(new Uri("/View/PictureAlbumPage.xaml?Id=" + ((PictureAlbumObject)album).ID, UriKind.Relative));
+                this.NavigationService.Navigate(new Uri("/View/PictureAlbumPage.xaml?Id=" + album.ID, UriKind.Relative));
             }
         }
 
@@ -219,7 +219,7 @@ namespace PriviDor.View
             // -1 clears the highlight only; a negative index never selects an item.
             if (index >= -1)
             {
-                vm.RemoveHighlite();
+                vm.RemoveHighlight();
             }
 
             if (index < 0)

@@ -153,7 +153,7 @@ namespace PriviDor.View
 
         void vm_SkyDriveEvent(object sender, SkyDriveEventArg e)
         {
-            if (e.Status == SkyDriveEventArg.State.ErrorNotSet)
+            if (e.Status == SkyDriveEventArg.State.Error)
             {
                 String message;
                 if (!App.Skydrive.InternetConnection)
@@ -168,12 +168,12 @@ namespace PriviDor.View
                 {
                     message = AppResources.NLPlayToSkydriveUnableToConnectText;
                 }
-                RoutedEventHandler fun = null;
+                RoutedEventHandler onClosed = null;
                 // Only an authentication failure leaves the page when the popup is closed; other
                 // errors keep it open.
                 if (e.Info == "authentication")
                 {
-                    fun = ((s, o) =>
+                    onClosed = ((s, o) =>
                     {
                         if (NavigationService.CanGoBack)
                         {
@@ -181,7 +181,7 @@ namespace PriviDor.View
                         }
                     });
                 }
-                CustomControl.ErrorPopup.Show(AppResources.NLPlayToRemoteCantConnectDialogTitleText, message, AppResources.NLPlayToCloseButtonText,fun );
+                CustomControl.ErrorPopup.Show(AppResources.NLPlayToRemoteCantConnectDialogTitleText, message, AppResources.NLPlayToCloseButtonText,onClosed );
             }
             else if ((e.Status == SkyDriveEventArg.State.DownloadCompleted) && (App.Skydrive.MediaQ.Id == vm.MediaQ.Id))
             {
@@ -194,7 +194,7 @@ namespace PriviDor.View
             var item = OneDriveList.SelectedItem as SkyDriveObjectModel;
             if (item != null)
             {
-                vm.RemoveHighlite();
+                vm.RemoveHighlight();
                 vm.SelectedItem = item;
                 if (item.Container)
                 {
@@ -305,10 +305,10 @@ namespace PriviDor.View
 
         private void NowPlayingControl_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            var ctr = sender as CustomControl.NowPlaying;
+            var nowPlaying = sender as CustomControl.NowPlaying;
             // When the now-playing container is this album, it scrolls to the item here instead of
             // navigating.
-            if ((ctr.ContainerName != null) && (vm.Name != null) && (ctr.ContainerName == vm.Name) && (vm.SelectedItem != null))
+            if ((nowPlaying.ContainerName != null) && (vm.Name != null) && (nowPlaying.ContainerName == vm.Name) && (vm.SelectedItem != null))
             {
                 OneDriveList.ScrollTo(vm.SelectedItem);
                 return;
@@ -327,7 +327,7 @@ namespace PriviDor.View
                 // anything.
                 if (index >= (-1))
                 {
-                    vm.RemoveHighlite();
+                    vm.RemoveHighlight();
                 }
                 if (index < 0)
                 {

@@ -72,7 +72,7 @@ namespace PriviDor.View
 
         private void FocusOnSharedItem()
         {
-            vm.RemoveHighlite();
+            vm.RemoveHighlight();
             if (PlayContext.Connected && PlayContext.Sharing)
             {
                 if (PlayContext.SharingListID == _VIDEOLIST_ID.ToString())
@@ -81,7 +81,7 @@ namespace PriviDor.View
                     {
                         // SharingIndex may be out of range for the current list, in which case the
                         // catch below skips the highlight.
-                        vm.SelectedItem = vm.VideoList[(int)PlayContext.SharingIndex];
+                        vm.SelectedItem = vm.VideoList[PlayContext.SharingIndex];
                         vm.SelectedItem.Selected = true;
                         base.UpdateLayout();
                         VideoItemList.ScrollIntoView(vm.SelectedItem);
@@ -132,7 +132,7 @@ namespace PriviDor.View
             var video = VideoItemList.SelectedItem as VideoObject;
             if (video != null)
             {
-                vm.RemoveHighlite();
+                vm.RemoveHighlight();
                 vm.SelectedItem = video;
                 vm.SelectedItem.Selected = true;
                 PlayContext.SetMediaItemContext(vm.VideoIds, vm.VideoList.IndexOf(video), video.FormItemParameters(), _VIDEOLIST_ID.ToString(), "", false);

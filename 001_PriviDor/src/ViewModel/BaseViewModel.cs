@@ -35,7 +35,7 @@ namespace PriviDor.ViewModel
             // in place and returns.
             if (index >= -1)
             {
-                RemoveHighlite();
+                RemoveHighlight();
             }
 
             if (index < 0)
@@ -50,7 +50,7 @@ namespace PriviDor.ViewModel
                 SelectedItem.Selected = true;
             }
         }
-        public void RemoveHighlite()
+        public void RemoveHighlight()
         {
             if (null != SelectedItem)
             {

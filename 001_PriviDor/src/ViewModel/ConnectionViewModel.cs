@@ -17,8 +17,8 @@ namespace PriviDor.ViewModel
         private IConnect _connectionInterface = null;
         private string _currentSSID = null;
         private bool _connected = false;
-        public event DMRConnectionEventHandle DMRConnectionChanged;
-        bool _emptylistNotification = false;
+        public event DMRConnectionEventHandler DMRConnectionChanged;
+        bool _emptyListTextVisible = false;
         private ObservableCollection<IDMR> _dmrList = null;
         
         public event PropertyChangedEventHandler PropertyChanged;
@@ -111,12 +111,12 @@ namespace PriviDor.ViewModel
         {
             get
             {
-                return _emptylistNotification;
+                return _emptyListTextVisible;
             }
 
             set
             {
-                _emptylistNotification = value;
+                _emptyListTextVisible = value;
                 NotifyPropertyChanged("EmptyListTextVisible");
             }
         }
@@ -126,7 +126,7 @@ namespace PriviDor.ViewModel
         /// false - search is not in progress or search has compeleted
         /// </summary>
         bool _isSearchInProgress = false;
-        public bool IsSerachInProgress
+        public bool IsSearchInProgress
         {
             get
             {
@@ -137,7 +137,7 @@ namespace PriviDor.ViewModel
                 if (_isSearchInProgress != value)
                 {
                     _isSearchInProgress = value;
-                    NotifyPropertyChanged("IsSerachInProgress");
+                    NotifyPropertyChanged("IsSearchInProgress");
                 }
             }
         }
@@ -181,13 +181,13 @@ namespace PriviDor.ViewModel
                     {
                         EmptyListTextVisible = true;
                     }
-                    IsSerachInProgress = false;
+                    IsSearchInProgress = false;
                     _searchTimer.Stop();
                 };
                 _searchTimer.Start();
                 // The timer ticks on the UI dispatcher, so the tick cannot run before this flag is
                 // set.
-                IsSerachInProgress = true;
+                IsSearchInProgress = true;
             }
         }
         /// <summary>
@@ -276,6 +276,6 @@ namespace PriviDor.ViewModel
                 DMRList = _connectionInterface.DMRList;
             });
         }
-        public delegate void DMRConnectionEventHandle(Object sender, DmrConnectionArgs e);
+        public delegate void DMRConnectionEventHandler(Object sender, DmrConnectionArgs e);
     }
 }

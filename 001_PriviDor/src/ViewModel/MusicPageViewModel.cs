@@ -15,7 +15,7 @@ namespace PriviDor.ViewModel
         private List<AlphaKeyGroup<ArtistObject>> _groupedArtists = new List<AlphaKeyGroup<ArtistObject>>();
         private List<AlphaKeyGroup<SongAlbumObject>> _groupedAlbums = new List<AlphaKeyGroup<SongAlbumObject>>();
         private List<AlphaKeyGroup<SongObject>> _groupedSongs = new List<AlphaKeyGroup<SongObject>>();
-        private ObservableCollection<PlaylistObject> _playlistLists;
+        private ObservableCollection<PlaylistObject> _playlists;
 
         private bool _initialized;
 
@@ -30,11 +30,11 @@ namespace PriviDor.ViewModel
         {
             get
             {
-                return _playlistLists;
+                return _playlists;
             }
             set
             {
-                _playlistLists = value;
+                _playlists = value;
                 NotifyPropertyChanged("Playlists");
                 NotifyPropertyChanged("ShowPlaylist");
                 NotifyPropertyChanged("ShowLonelyHerePlayListText");
@@ -139,13 +139,13 @@ namespace PriviDor.ViewModel
 
         public SongObject GetSongObjectFromGroup(uint id)
         {
-            foreach (var keyValue in GroupedSongs)
+            foreach (var group in GroupedSongs)
             {
                 // SingleOrDefault throws if a group holds the same id twice.
-                var songSong = keyValue.SingleOrDefault(x => x.ID == id);
-                if (songSong != null)
+                var song = group.SingleOrDefault(x => x.ID == id);
+                if (song != null)
                 {
-                    return songSong;
+                    return song;
                 }
             }
 
@@ -163,10 +163,10 @@ namespace PriviDor.ViewModel
                 {
                     // Order matters: SongIds follows this name order, so positions in SongIds
                     // match the song order shown in the groups.
-                    var orderedBy = allSongs.OrderBy(x => x.Name).ToList();
+                    var orderedSongs = allSongs.OrderBy(x => x.Name).ToList();
                     //fill the song ids
-                    this.SongIds = orderedBy.Select(x => x.ID.ToString()).ToList();
-                    var groupedSongs = ModelFactory.GroupByAlphaKey(orderedBy);
+                    this.SongIds = orderedSongs.Select(x => x.ID.ToString()).ToList();
+                    var groupedSongs = ModelFactory.GroupByAlphaKey(orderedSongs);
                     // The flag is set before the list is posted to the UI thread, so the setter's
                     // notice sees the loaded state.
                     _songsLoaded = true;

@@ -140,7 +140,7 @@ namespace PriviDor.ViewModel
             switch (type)
             {
                 case PlayToLibrary.Utils.MediaType.Picture:
-                case PlayToLibrary.Utils.MediaType.PictureLibrary:
+                case PlayToLibrary.Utils.MediaType.Favorite:
                     ObservableCollection<PictureObject> list = new ObservableCollection<PictureObject>();
                     // A null result from the library is treated as no pictures and gives an empty
                     // list.
@@ -155,7 +155,7 @@ namespace PriviDor.ViewModel
                     }
                     return list;
                 default:
-                    // Only Picture and PictureLibrary are supported here; other media types are
+                    // Only Picture and Favorite are supported here; other media types are
                     // rejected.
                     throw new ArgumentException("Given MediaType not supported by this function");
             }
@@ -278,7 +278,7 @@ namespace PriviDor.ViewModel
             return Task.Run(() =>
             {
                 _favoritesLoaded = false;
-                ObservableCollection<PictureObject> favorites = GetPictures(PlayToLibrary.Utils.MediaType.PictureLibrary);
+                ObservableCollection<PictureObject> favorites = GetPictures(PlayToLibrary.Utils.MediaType.Favorite);
                 // Kept as strings so the IDs can be compared with IDs held elsewhere as text.
                 FavoritePicturesListIDs = favorites.Select<PictureObject, string>((x) => x.ID.ToString()).ToList();
                 _favoritesLoaded = true;

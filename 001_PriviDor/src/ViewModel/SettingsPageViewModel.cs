@@ -12,7 +12,7 @@ namespace PriviDor.ViewModel
     /// </summary>
     public class SettingsPageViewModel : INotifyPropertyChanged
     {
-        #region BGPlayback Settings
+        #region Background transfer settings
         /// <summary>
         /// A new list is built on each read. The entries are the values kept in
         /// BackgroundTransferPref, so they must match its spelling for a selection to show.
@@ -21,12 +21,12 @@ namespace PriviDor.ViewModel
         {
             get
             {
-                List<String> get_bgplist = new List<String>();
-                get_bgplist.Add("None");
-                get_bgplist.Add("AllowCellular");
-                get_bgplist.Add("AllowBattery");
-                get_bgplist.Add("AllowCellularAndBattery");
-                return get_bgplist;
+                List<String> list = new List<String>();
+                list.Add("None");
+                list.Add("AllowCellular");
+                list.Add("AllowBattery");
+                list.Add("AllowCellularAndBattery");
+                return list;
             }
         }
 
@@ -54,10 +54,10 @@ namespace PriviDor.ViewModel
         {
             get
             {
-                List<String> get_orderitem = new List<string>();
-                get_orderitem.Add("descending");
-                get_orderitem.Add("ascending");
-                return get_orderitem;
+                List<String> list = new List<string>();
+                list.Add("descending");
+                list.Add("ascending");
+                return list;
             }
         }
 

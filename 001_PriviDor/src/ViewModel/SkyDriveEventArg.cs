@@ -7,7 +7,6 @@ namespace PriviDor.ViewModel
         public enum State
         {
             Error,
-            ErrorNotSet = Error,
             Info,
             DownloadCompleted
         }
