@@ -20,7 +20,7 @@ namespace PlayToLibrary.Interface
         /// The value text differs from the constant name, so compare against the constant, not a
         /// typed literal.
         /// </summary>
-        public const string mediaPostionProperty = "MediaPositionInSecs";
+        public const string mediaPositionProperty = "MediaPositionInSecs";
         public const string supportedActionsProperty = "SupportedActions";
         public const string wifiOff = "wifiOff";
         public const string wifiOn = "wifiOn";

@@ -112,8 +112,8 @@ namespace PlayToLibrary.Utils
         Sn_Increase = 1 << 26,
         Rtsp_Pause = 1 << 25,
         Streaming_Transfer_Mode = 1 << 24,
-        Interactive_Transfert_Mode = 1<<23,
-        Background_Transfert_Mode = 1<<22,
+        Interactive_Transfer_Mode = 1<<23,
+        Background_Transfer_Mode = 1<<22,
         Connection_Stall = 1 << 21,
         Dlna_V15 = 1<<20
     }

@@ -258,7 +258,7 @@ namespace PlayToLibrary.Utils
             return bRet;
         }
 
-        public static string GetFileExtention(FormatCode fileType)
+        public static string GetFileExtension(FormatCode fileType)
         {
             return dicSuffix[fileType];
         }
